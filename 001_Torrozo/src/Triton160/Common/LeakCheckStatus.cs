@@ -1,0 +1,8 @@
+namespace Torrozo.Triton160.Common
+{
+    public enum LeakCheckStatus
+    {
+        Finished,
+        AbortByUser,
+    }
+}

@@ -1,0 +1,32 @@
+/*
+ * Stand-in for the outside library ExcelLibrary (the type behind Worksheet.Cells), with only the
+ * members this project calls; own code written from the callers (DataLogView.xaml.cs).
+ */
+using System;
+using System.Collections.Generic;
+
+namespace ExcelLibrary.SpreadSheet
+{
+    /// <summary>
+    /// The cells of one sheet by zero-based row and column; a cell never set reads as null.
+    /// </summary>
+    public class CellCollection
+    {
+        private readonly Dictionary<Tuple<int, int>, Cell> _cells = new Dictionary<Tuple<int, int>, Cell>();
+
+        public Cell this[int row, int col]
+        {
+            get
+            {
+                Cell cell;
+                return _cells.TryGetValue(Tuple.Create(row, col), out cell) ? cell : null;
+            }
+            set { _cells[Tuple.Create(row, col)] = value; }
+        }
+
+        internal IEnumerable<KeyValuePair<Tuple<int, int>, Cell>> All
+        {
+            get { return _cells; }
+        }
+    }
+}

@@ -898,6 +898,9 @@ namespace Torrozo.Triton160.RT.Module
             // The recipe timer starts at loading, so the elapsed time includes loading and
             // pre-processing.
             _recipeStartTime = DateTime.Now;
+            // The last run's job is dropped, so nothing is recorded against it before PreProcess
+            // makes the new one.
+            CurrentRunningJob = null;
 
             Result ret = preProcessRoutine.LoadRecipe(objs);
             // On success the handler moves into RunRecipe, and the PreProcess message posted here

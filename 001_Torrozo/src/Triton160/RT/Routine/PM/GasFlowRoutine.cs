@@ -215,7 +215,7 @@ namespace Torrozo.Triton160.RT.Routine.PM
 
                     throw new RoutineFaildException();
                 }
-                else if(ret.Item2 == Result.OUT_OF_RANGE)
+                else if(ret.Item2 == Result.TIMEOUT)
                 {
                     IoValve[] valves = new IoValve[] { DeviceModel.ValveMfc1, DeviceModel.ValveMfc2, DeviceModel.ValveMfc3, DeviceModel.ValveMfc4, DeviceModel.ValveMfc5 };
                     IoMfc[] mfcs = new IoMfc[] { DeviceModel.MfcGas1, DeviceModel.MfcGas2, DeviceModel.MfcGas3, DeviceModel.MfcGas4, DeviceModel.MfcGas5 };
@@ -278,7 +278,7 @@ namespace Torrozo.Triton160.RT.Routine.PM
                 {
                     throw new RoutineFaildException();
                 }
-                else if(ret.Item2 == Result.OUT_OF_RANGE)   //超过预定时间
+                else if(ret.Item2 == Result.TIMEOUT)   //超过预定时间
                 {
                     error(string.Format(Resources.GasFlowRoutine_CheckStable_GasFlowPressureNotStableIn0Seconds, alarmTime));
                     throw new RoutineFaildException();

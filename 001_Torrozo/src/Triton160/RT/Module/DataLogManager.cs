@@ -7,13 +7,12 @@ using Torrozo.Core.UI.ControlDataContext;
 using Torrozo.Core.RT.Log;
 using System.Data;
 using Torrozo.Triton160.Common;
-using Torrozo.Core.RT.Device;
 
 
 namespace Torrozo.Triton160.RT.Module
 {
     /// <summary>
-    /// Holds no state of its own; every call runs fresh queries through the shared DBCore.DB
+    /// Holds no state of its own; every call runs fresh queries through the shared DB
     /// connection.
     /// </summary>
     class DataLogManager : Singleton<DataLogManager>
@@ -35,7 +34,7 @@ namespace Torrozo.Triton160.RT.Module
 
             // This method has no try/catch, so a query error reaches the caller. The two methods
             // below log it instead.
-            DataSet ds = DBCore.DB.ExecuteDataset(sql);
+            DataSet ds = DB.ExecuteDataset(sql);
             if (ds == null)
                 return list;
 
@@ -69,7 +68,7 @@ namespace Torrozo.Triton160.RT.Module
                                 , string.IsNullOrEmpty(recipeName) ? "" : string.Format(" and \"RecipeName\" = '{0}'", EscapeLiteral(recipeName))
                                 , string.IsNullOrEmpty(lotName) ? "" : string.Format(" and position('{0}' in \"SusceptorId\") >0", EscapeLiteral(lotName)));
 
-                DataSet ds = DBCore.DB.ExecuteDataset(sql);
+                DataSet ds = DB.ExecuteDataset(sql);
                 if (ds == null)
                     return list;
 
@@ -111,7 +110,7 @@ namespace Torrozo.Triton160.RT.Module
             {
                 string sql = string.Format("SELECT * FROM \"RecipeRunHistory\" where \"RecipeRunGuid\" = '{0}'", EscapeLiteral(recipeRunGuid));
 
-                DataSet ds = DBCore.DB.ExecuteDataset(sql);
+                DataSet ds = DB.ExecuteDataset(sql);
                 if (ds == null)
                     return result;
 
@@ -152,7 +151,7 @@ namespace Torrozo.Triton160.RT.Module
                 // 2000 rows are read.
                 sql += string.Format(" from \"{0}\" where time > {1} and time <= {2} order by time asc LIMIT 2000;", processBeginTime.ToString("yyyyMMdd") + "." + ModuleName.DataPump, processBeginTime.Ticks, processEndTime.Ticks);
 
-                DataSet dataSet = DBCore.DB.ExecuteDataset(sql);
+                DataSet dataSet = DB.ExecuteDataset(sql);
                 if (dataSet == null)
                     return result;
                 if (dataSet.Tables.Count == 0 || dataSet.Tables[0].Rows.Count == 0)

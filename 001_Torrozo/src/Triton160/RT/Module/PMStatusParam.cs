@@ -1,4 +1,3 @@
-using Torrozo.Core.RT.AlarmCenter;
 using Torrozo.Core.RT.Event;
 using Torrozo.Core.RT.Log;
 using Torrozo.Triton160.RT.Device;

@@ -14,7 +14,7 @@ namespace Triton160.Tests
     /// <summary>
     /// Against the PostgreSQL of scripts/setup.sh, in a database of their own.
     /// </summary>
-    public class DatabaseTests
+    public partial class DatabaseTests
     {
         static DatabaseTests()
         {

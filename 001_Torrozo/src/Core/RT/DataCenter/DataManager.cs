@@ -43,6 +43,17 @@ namespace Torrozo.Core.RT.DataCenter
             return getter == null ? null : getter();
         }
 
+        /// <summary>
+        /// The keys subscribed so far.
+        /// </summary>
+        public List<string> GetKeys()
+        {
+            lock (_lock)
+            {
+                return new List<string>(_getters.Keys);
+            }
+        }
+
         public Dictionary<string, object> PollData(IEnumerable<string> keys)
         {
             Dictionary<string, object> values = new Dictionary<string, object>();

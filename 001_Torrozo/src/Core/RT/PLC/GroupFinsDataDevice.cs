@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Torrozo.Core.RT.Log;
+using Torrozo.Core.RT.SCCore;
 
 namespace Torrozo.Core.RT.PLC
 {
@@ -12,7 +13,7 @@ namespace Torrozo.Core.RT.PLC
         /// </summary>
         Dictionary<string, FinsDataDevice> _devices = new Dictionary<string, FinsDataDevice>()
         {
-            {"local",  new FinsDataDevice("192.168.10.10", 20, 160,BlockType.WR, 0, 160, BlockType.WR, 2000, 150, BlockType.D,1000,150,BlockType.D)},
+            {"local",  new FinsDataDevice(SC.GetValue<string>("System_PlcAddress"), 20, 160,BlockType.WR, 0, 160, BlockType.WR, 2000, 150, BlockType.D,1000,150,BlockType.D)},
         };
 
         #region IDataDevice support all types

@@ -4,12 +4,10 @@ using Torrozo.Core.RT.Event;
 using Torrozo.Core.RT.Log;
 using Torrozo.Core.RT.IOCore;
 using Torrozo.Core.RT.DataCenter;
-using Torrozo.Core.Common;
 using Torrozo.Core.RT.SCCore;
 using System.Threading;
 using Torrozo.Core.Util;
 using Torrozo.Triton160.RT.PLC;
-using Torrozo.Core.RT.Recipe;
 using Torrozo.Core.RT.Simulator;
 using Torrozo.Triton160.RT.Simulator;
 namespace Torrozo.Jet.RT.Simulator
@@ -151,6 +149,9 @@ namespace Torrozo.Jet.RT.Simulator
             {
                 new Tuple<string, string>("DI_MFC1_valve_state_fb","DO_MFC1_valve__"),//Feedback of process gas #1 valve opening, Close: 0, Open: 1
                 new Tuple<string, string>("DI_MFC2_valve_state_fb","DO_MFC2_valve"),//Feedback of process gas #2 valve opening, Close: 0, Open: 1
+                new Tuple<string, string>("DI_MFC3_valve_state_fb","DO_MFC3_valve"),
+                new Tuple<string, string>("DI_MFC4_valve_state_fb","DO_MFC4_valve"),
+                new Tuple<string, string>("DI_MFC5_valve_state_fb","DO_MFC5_valve"),
                 new Tuple<string, string>("DI_Chamber_purge_valve_state_fb","DO_Chamber_purge_valve"),//Feedback of chamber purge valve opening, Close: 0, Open: 1
                 new Tuple<string, string>("DI_Process_gas_final_valve_state_fb","DO_Process_gas_final_valve"),//Feedback of process gas final line valve opening, Close: 0, Open: 1
                 new Tuple<string, string>("DI_Pumping_valve_state_fb","DO_Pumping_valve_"),//Feedback of pumping valve opening, Close: 0, Open: 1
@@ -229,7 +230,7 @@ namespace Torrozo.Jet.RT.Simulator
 
                 // The reading moves toward the setpoint by at most 20 per cycle without overshoot;
                 // for example, 0 toward 50 gives 20, 40, then 50.
-                if (readBack > flowSetPoint)
+                if (readBack >= flowSetPoint)
                 {
                     realValue = readBack - 20;
                     if (realValue < flowSetPoint)
@@ -242,12 +243,7 @@ namespace Torrozo.Jet.RT.Simulator
                     if (realValue > flowSetPoint)
                         realValue = flowSetPoint;
                 }
-                // When readback equals the setpoint neither branch runs, so realValue stays 0 and
-                // the flow drops back to noise on the next cycle.
                 realValue += (float)_rd.NextDouble();
-                _bufferLocal.SetAI(kvp.Item1, realValue);
-               
-                
                 _bufferLocal.SetAI(kvp.Item1, realValue);
             }
         }

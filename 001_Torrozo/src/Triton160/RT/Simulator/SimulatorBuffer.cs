@@ -107,7 +107,6 @@ namespace Torrozo.Triton160.RT.Simulator
 
         public void SetDI(string name, byte value)
         {
-            Thread.Sleep(200);
             if (Singleton<DiForce>.Instance.ForceValues.ContainsKey(name))
                 value = Singleton<DiForce>.Instance.ForceValues[name] ? (byte)1 : (byte)0;
 

@@ -326,7 +326,7 @@ namespace Torrozo.Triton160.RT.Module
                 }
             });
 
-            DATA.Subscribe("RecipeList", () => Singleton<RecipeFileManager>.Instance.GetRecipes("System", false).ToList());
+            DATA.Subscribe("RecipeList", () => Singleton<RecipeFileManager>.Instance.GetRecipes("Triton160", false).ToList());
             DATA.Subscribe("EquipmentMode", () =>
             {
                 // 0 means auto and 1 means manual.

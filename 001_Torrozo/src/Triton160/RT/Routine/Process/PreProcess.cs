@@ -194,7 +194,7 @@ namespace Torrozo.Triton160.RT.Routine.Process
                 UpdateSCValue();
                 Singleton<ProcessRecorder>.Instance.BeginNewProcess(jobInfo);
 
-                Singleton<RecipeFileManager>.Instance.SaveRecipeHistory(Torrozo.Triton160.Common.ModuleName.PM.ToString(), CurrentRecipeRunningName, CurrentRecipeContent,true);
+                Singleton<RecipeFileManager>.Instance.SaveRecipeHistory(Torrozo.Triton160.Common.ModuleName.Triton160.ToString(), CurrentRecipeRunningName, CurrentRecipeContent,true);
             }
             catch (Exception ex)
             {

@@ -670,7 +670,7 @@ namespace Torrozo.Triton160.RT.Routine.Process
                 Singleton<ProcessRecorder>.Instance.AddRecord(Singleton<PMEntity>.Instance.CurrentRunningJob.RecipeRunId,
                       CarrierDataType.Recipe, CurStepNum.ToString(), string.Format("工艺运行中：当前第{0}步，更新程序：{1}", CurStepNum + 1, CurrentRecipeRunningName));
                 //save history
-                Singleton<RecipeFileManager>.Instance.SaveRecipeHistory(ModuleName.Default.ToString(), CurrentRecipeRunningName, CurrentRecipeContent, true);               
+                Singleton<RecipeFileManager>.Instance.SaveRecipeHistory(ModuleName.Triton160.ToString(), CurrentRecipeRunningName, CurrentRecipeContent, true);               
             }
             return true;
         }

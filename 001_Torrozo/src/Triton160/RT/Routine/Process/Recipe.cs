@@ -5,13 +5,9 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Text.RegularExpressions;
 
-using Torrozo.Triton160.RT.Log;
-using Torrozo.Triton160.RT.Event;
 using Torrozo.Core.RT.Event;
 using Torrozo.Common.Util;
 
-using Torrozo.Triton160.DAL;
-using Torrozo.Core.RT.Device;
 using Torrozo.Core.RT.Log;
 using Torrozo.Core.RT.SCCore;
 using Torrozo.Core.RT.OperationCenter;
@@ -123,7 +119,7 @@ namespace Torrozo.Triton160.RT.Routine.Process
                         }
                     }
 
-                    foreach (XmlElement subNode in step.ChildNodes)
+                    foreach (XmlElement subNode in step.ChildNodes.OfType<XmlElement>())
                     {
                         foreach (XmlAttribute attr in subNode.Attributes)
                         {
@@ -133,7 +129,7 @@ namespace Torrozo.Triton160.RT.Routine.Process
                             }
                         }
 
-                        foreach (XmlElement item in subNode.ChildNodes)
+                        foreach (XmlElement item in subNode.ChildNodes.OfType<XmlElement>())
                         {
                             foreach (XmlAttribute attr in item.Attributes)
                             {

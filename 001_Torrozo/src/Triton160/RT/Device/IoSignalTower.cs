@@ -151,18 +151,18 @@ namespace Torrozo.Triton160.RT.Device
 
             // The system state is read fresh on every pass, so the tower follows state changes
             // within one monitor cycle.
-            var pmState = (PMState)DATA.Poll(ModuleName.System.ToString(), StateData.DATA_STATE_VALUE.ToString());
+            var pmState = (PMState)DATA.Poll(ModuleName.PM.ToString(), StateData.CurrentModuleState.ToString());
             var values = DEVICE.GetDevice<IoValve>();
 
-            // Priority order: SERVICE wins over RF or valve activity, which wins over the idle
+            // Priority order: Error wins over RF or valve activity, which wins over the idle
             // yellow; only one branch sets the lights per pass.
-            if (pmState == PMState.SERVICE)
+            if (pmState == PMState.Error)
             {
                 Green = TowerLightStatus.Off;
                 Red = TowerLightStatus.On;
                 Yellow = TowerLightStatus.Off;
-                // Once the buzzer is cleared in SERVICE it stays silent until Reset, or until cr
-                // runs outside SERVICE and resets the flag.
+                // Once the buzzer is cleared in Error it stays silent until Reset, or until cr
+                // runs outside Error and resets the flag.
                 Buzzer_Alarm = _buzzerCleared ? TowerLightStatus.Off : TowerLightStatus.On;
             }
             else if (DeviceModel.Rf.IsRfOn || values.Exists((v) => v.Status))
@@ -260,14 +260,14 @@ namespace Torrozo.Triton160.RT.Device
 
         /// <summary>
         /// Handler for the Reset operation. The buzzer is cleared only while the system is in
-        /// SERVICE; in other states the flag is reset to false, and the output written here is
+        /// Error; in other states the flag is reset to false, and the output written here is
         /// overwritten on the next Monitor pass.
         /// </summary>
         private bool? cr(out string reason, int time, object[] param)
         {
             reason = "";
-            var pmState = (PMState)DATA.Poll(ModuleName.System.ToString(), StateData.DATA_STATE_VALUE.ToString());
-            _buzzerCleared = (pmState == PMState.SERVICE);
+            var pmState = (PMState)DATA.Poll(ModuleName.PM.ToString(), StateData.CurrentModuleState.ToString());
+            _buzzerCleared = (pmState == PMState.Error);
             alarmBuzzer.Value = false;
             return true;
         }

@@ -13,13 +13,14 @@ using Xunit;
 
 namespace Triton160.Tests
 {
+    [Collection("IO")]
     public class IoSimulatorTests
     {
         /// <summary>
         /// The IO layer on the real Config files and the simulator PLC, joined as RtApplication
         /// and InitRoutine do, once per process.
         /// </summary>
-        private static readonly Lazy<IOGroupManager> Io = new Lazy<IOGroupManager>(() =>
+        internal static readonly Lazy<IOGroupManager> Io = new Lazy<IOGroupManager>(() =>
         {
             string cfg = PathManager.GetCfgDir();
             Assert.True(Singleton<IOGroupManager>.Instance.Initialize(
@@ -29,7 +30,7 @@ namespace Triton160.Tests
             return Singleton<IOGroupManager>.Instance;
         });
 
-        private static void Until(Func<bool> done)
+        internal static void Until(Func<bool> done)
         {
             var watch = Stopwatch.StartNew();
             while (!done())

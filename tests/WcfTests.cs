@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.ServiceModel;
+using Torrozo.Core.Account;
+using Torrozo.Core.RT.DataCenter;
+using Torrozo.Core.RT.Event;
+using Torrozo.Core.RT.OperationCenter;
+using Torrozo.Core.RT.SCCore;
+using Torrozo.Core.Util;
+using Torrozo.Core.WCF;
+using Torrozo.Triton160.Common.Interface;
+using Torrozo.Triton160.RT.WCF;
+using Xunit;
+
+namespace Triton160.Tests
+{
+    /// <summary>
+    /// RT's services hosted by WcfServiceManager and called through ServiceClientWrapper, on the
+    /// test ports of tests/App.config.
+    /// </summary>
+    public class WcfTests : IClassFixture<WcfTests.Host>
+    {
+        private static readonly Type[] Services = { typeof(AccountService), typeof(InvokeService), typeof(QueryDataService) };
+
+        public class Host : IDisposable
+        {
+            public Host()
+            {
+                Singleton<SCManager>.Instance.Initialize();
+                Singleton<WcfServiceManager>.Instance.Initialize(Services);
+            }
+
+            public void Dispose()
+            {
+                Singleton<WcfServiceManager>.Instance.Terminate();
+            }
+        }
+
+        private class Client<T> : ServiceClientWrapper<T> where T : class
+        {
+            public Client(string name) : base(name, name) { }
+            public Client(string name, object callback) : base(name, name, callback) { }
+            public void Call(Action<T> call) { Invoke(call); }
+        }
+
+        [CallbackBehavior(UseSynchronizationContext = false, ConcurrencyMode = ConcurrencyMode.Multiple)]
+        private class Events : IEventServiceCallback
+        {
+            public readonly BlockingCollection<EventItem> Got = new BlockingCollection<EventItem>();
+            public void SendEvent(EventItem item) { Got.Add(item); }
+
+            public bool Receives(string tag, int ms)
+            {
+                EventItem item;
+                while (Got.TryTake(out item, ms))
+                    if (item.Description == tag)
+                        return true;
+                return false;
+            }
+        }
+
+        [Fact]
+        public void LoginChecksThePasswordAndKeepsTheSessionUntilLogout()
+        {
+            var client = new Client<IAccountService>("Client_IAccountService");
+            LoginResult wrong = null, ok = null, info = null, after = null;
+            client.Call(s => wrong = s.Login("admin", "x"));
+            client.Call(s => ok = s.Login("admin", "admin"));
+            client.Call(s => info = s.GetAccountInfo("admin"));
+            client.Call(s => { s.Logout("admin"); after = s.GetAccountInfo("admin"); });
+
+            Assert.Null(wrong.AccountInfo);
+            Assert.Equal(new[] { "admin", "Administrator" }, new[] { ok.AccountInfo.AccountId, ok.AccountInfo.Role });
+            Assert.Equal(ok.SessionId, info.SessionId);
+            Assert.NotNull(ok.SessionId);
+            Assert.Equal("Administrator", after.AccountInfo.Role);
+            Assert.Null(after.SessionId);
+        }
+
+        [Fact]
+        public void QueriesCarryListsAndDataContractsInsideObjectResults()
+        {
+            DATA.Subscribe("WcfTest", "Recipes", () => new List<string> { "r1" });
+            DATA.Subscribe("WcfTest", "Event", () => new EventItem { EventEnum = "E1" });
+            var client = new Client<IQueryDataService>("Client_IQueryDataService");
+            Dictionary<string, object> data = null;
+            object language = null;
+            client.Call(s => data = s.PollData(new[] { "WcfTest.Recipes", "WcfTest.Event" }));
+            client.Call(s => language = s.GetConfig("System_Language"));
+
+            Assert.Equal(new List<string> { "r1" }, data["WcfTest.Recipes"]);
+            Assert.Equal("E1", ((EventItem)data["WcfTest.Event"]).EventEnum);
+            Assert.Equal(SC.GetItemValue("System_Language"), language);
+        }
+
+        [Fact]
+        public void DoOperationRunsTheSubscribedOperationWithTheCallersArguments()
+        {
+            object[] got = null;
+            OP.Subscribe("WcfTestOperation", (cmd, args) => { got = args; return true; });
+            var client = new Client<IInvokeService>("Client_IInvokeService");
+            client.Call(s => s.DoOperation("WcfTestOperation", new[] { "10", "True" }));
+            Assert.Equal(new object[] { "10", "True" }, got);
+            client.Call(s => s.DoOperation("WcfTestOperation"));
+            Assert.Empty(got);
+        }
+
+        [Fact]
+        public void EventsReachRegisteredClientsOnlyAndADeadClientIsDropped()
+        {
+            var events = new Events();
+            var client = new Client<IEventService>("Client_IEventService", events);
+            var dead = new Client<IEventService>("Client_IEventService", new Events());
+            Guid id = Guid.NewGuid();
+            bool registered = false;
+            client.Call(s => registered = s.Register(id));
+            client.Call(s => s.Register(id));
+            dead.Call(s => { s.Register(Guid.NewGuid()); ((ICommunicationObject)s).Abort(); });
+
+            string tag = Guid.NewGuid().ToString();
+            EV.PostPopDialogMessage(EventLevel.Info, tag, "");
+            Assert.True(registered);
+            Assert.True(events.Receives(tag, 5000));
+
+            client.Call(s => s.UnRegister(id));
+            tag = Guid.NewGuid().ToString();
+            EV.PostPopDialogMessage(EventLevel.Info, tag, "");
+            Assert.False(events.Receives(tag, 300));
+        }
+
+        [Fact]
+        public void AFailedCallGivesNothingAndTheClientReconnectsOnceRtIsBack()
+        {
+            var client = new Client<IQueryDataService>("Client_IQueryDataService");
+            object before = null, down = null, back = null;
+            client.Call(s => before = s.GetConfig("System_Language"));
+            Singleton<WcfServiceManager>.Instance.Terminate();
+            client.Call(s => down = s.GetConfig("System_Language"));
+            Singleton<WcfServiceManager>.Instance.Initialize(Services);
+            client.Call(s => back = s.GetConfig("System_Language"));
+
+            Assert.NotNull(before);
+            Assert.Null(down);
+            Assert.Equal(before, back);
+        }
+    }
+}

@@ -85,11 +85,14 @@ namespace Triton160.Tests
             DATA.Subscribe("WcfTest", "Event", () => new EventItem { EventEnum = "E1" });
             var client = new Client<IQueryDataService>("Client_IQueryDataService");
             Dictionary<string, object> data = null;
-            object language = null;
+            object language = null, recipes = null;
             client.Call(s => data = s.PollData(new[] { "WcfTest.Recipes", "WcfTest.Event" }));
             client.Call(s => language = s.GetConfig("System_Language"));
+            client.Call(s => recipes = s.GetData("WcfTest.Recipes"));
 
-            Assert.Equal(new List<string> { "r1" }, data["WcfTest.Recipes"]);
+            // Inside the dictionary Mono turns the list into an array.
+            Assert.Equal(new[] { "r1" }, (IEnumerable<string>)data["WcfTest.Recipes"]);
+            Assert.Equal(new[] { "r1" }, Assert.IsType<List<string>>(recipes));
             Assert.Equal("E1", ((EventItem)data["WcfTest.Event"]).EventEnum);
             Assert.Equal(SC.GetItemValue("System_Language"), language);
         }

@@ -7,8 +7,10 @@ namespace Torrozo.Core.WCF
 {
     /// <summary>
     /// string[] and List&lt;string&gt; share the data contract name ArrayOfstring, so the
-    /// serializer refuses them together as known types. string[] stays a known type and
-    /// List&lt;string&gt; (e.g. the RecipeList value) travels inside object under a name of its own.
+    /// serializer refuses them together as known types. string[] stays a known type and a
+    /// List&lt;string&gt; returned as object (GetData of "RecipeList") travels under a name of its
+    /// own. Inside a Dictionary&lt;string, object&gt; or object[] Mono writes it as ArrayOfstring
+    /// whatever the resolver says, so there it arrives as string[].
     /// </summary>
     internal class StringListResolver : DataContractResolver
     {

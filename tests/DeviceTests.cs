@@ -12,6 +12,7 @@ using Torrozo.Core.RT.Simulator;
 using Torrozo.Core.Util;
 using Torrozo.Triton160.Common;
 using Torrozo.Triton160.RT.Device;
+using Torrozo.Triton160.UI.Config;
 using Xunit;
 
 namespace Triton160.Tests
@@ -99,6 +100,17 @@ namespace Triton160.Tests
                 Singleton<DiForce>.Instance.ForceValues.Remove("DI_Chamber_purge_valve_state_fb");
                 SC.SetItemValue("System_ValveFeedbackAlarmTime", 10);
             }
+        }
+
+        [Fact]
+        public void TheUisChartKeysAndIoNamesAreThoseRtPublishesAndUses()
+        {
+            var io = Io.Value;
+            // A chart key RT does not publish is a missing data-log column, which empties the chart.
+            Singleton<SystemConfigManager>.Instance.Initialize();
+            var keys = Singleton<DataManager>.Instance.GetKeys();
+            Assert.All(Singleton<SystemConfigManager>.Instance.GetMonitorDataList(), item => Assert.Contains(item.Item1, keys));
+            Assert.Equal(io.GetIONameList("local", IOType.AO), IO.GetIONameList(IOType.AO));
         }
     }
 }

@@ -16,10 +16,19 @@ using Xunit;
 namespace Triton160.Tests
 {
     /// <summary>
+    /// The tests that use RT's services of WcfTests.Host (one host for them all).
+    /// </summary>
+    [CollectionDefinition("WCF")]
+    public class WcfCollection : ICollectionFixture<WcfTests.Host>
+    {
+    }
+
+    /// <summary>
     /// RT's services hosted by WcfServiceManager and called through ServiceClientWrapper, on the
     /// test ports of tests/App.config.
     /// </summary>
-    public class WcfTests : IClassFixture<WcfTests.Host>
+    [Collection("WCF")]
+    public class WcfTests
     {
         private static readonly Type[] Services = { typeof(AccountService), typeof(InvokeService), typeof(QueryDataService) };
 

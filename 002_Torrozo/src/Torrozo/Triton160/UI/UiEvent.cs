@@ -27,7 +27,7 @@ namespace Torrozo.Triton160.UI
 
         public void Stop()
         {
-            this._fireJob.Stop();
+            if (this._fireJob != null) this._fireJob.Stop();
         }
 
         private bool FireEvent()

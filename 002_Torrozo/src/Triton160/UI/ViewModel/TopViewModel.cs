@@ -29,13 +29,13 @@ namespace Triton160.UI.ViewModel
         /// <summary>
         /// EMO断电按钮状态
         /// </summary>
-        [Subscription(TritonDevice.Emo, "Device.System")]
+        [Subscription(TritonDevice.EmoSystem, "Device.System")]
         public AITEmoData EmoState { get; set; }
 
         /// <summary>
         /// 系统状态:初始、运行等
         /// </summary>
-        [Subscription(StateData.PMState, "System")]
+        [Subscription(StateData.CurrentModuleState, "PM")]
         public int PMState { get; set; }
 
 
@@ -257,29 +257,26 @@ namespace Triton160.UI.ViewModel
 
         public void Reset()
         {
-            Singleton<Triton160UiSystem>.Instance.WCF.Invoker.DoOperation(TritonOperation.RESET.ToString());
+            Singleton<Triton160UiSystem>.Instance.WCF.Invoker.DoOperation(TritonOperation.ReSet.ToString());
         }
 
         private void OnSwitchOffBuzzer(object param)
         {
             Singleton<Triton160UiSystem>.Instance.WCF.Invoker.DoOperation(
-                TritonOperation.SIGNALTOWER.ToString(),
+                TritonOperation.DeviceCmd.ToString(),
                 new object[]
                 {
                     TritonDevice.SignalTower.ToString(),
-                    Torrozo.Core.Common.DeviceData.AITSignalTowerOperation.SWITCH_OFF_BUZZER.ToString()
+                    Torrozo.Core.Common.DeviceData.AITSignalTowerOperation.Reset.ToString()
                 }
             );
-
-            Singleton<Triton160UiSystem>.Instance.WCF.Invoker.DoOperation(
-                TritonOperation.BUZZERMUTE.ToString());
         }
 
         private void OnSwitchOffLanguage(object param)
         {
             var value = param.ToString().ToLower() == "en" ? 1 : 2;
             Singleton<Triton160UiSystem>.Instance.WCF.Invoker.DoOperation(
-                TritonOperation.SETCONFIG.ToString(),
+                TritonOperation.SCCommand.ToString(),
                 new object[] {"System_Language", value}
             );
         }

@@ -22,7 +22,7 @@ namespace Torrozo.Triton160.UI.ViewModel
 
         public List<LeakCheckResultItem> LeakCheckResultList { get; set; }
 
-        [Subscription(StateData.IsAutoMode, "System")]
+        [Subscription(StateData.IsAutoMode, "PM")]
         public bool IsAutoMode { get; set; }
 
         public bool IsManualMode
@@ -48,7 +48,7 @@ namespace Torrozo.Triton160.UI.ViewModel
         {
             get
             {
-                return LeakCheckModeSetPoint == LeakCheckMode.ChamberAndGasLine.ToString();
+                return LeakCheckModeSetPoint == LeakCheckMode.Pump_Vent.ToString();
             }
         }
 
@@ -77,11 +77,11 @@ namespace Torrozo.Triton160.UI.ViewModel
         {
             get
             {
-                return PMStatus == (int)PMState.LeakRateCheck;
+                return PMStatus == (int)PMState.LeakCheck;
             }
         }
 
-        [Subscription(TritonDevice.System, "Device.System")]
+        [Subscription(TritonDevice.PressureMeterChamber, "Device.System")]
         public AITPressureMeterData ChamberPressure { get; set; }
 
         public string Status
@@ -138,10 +138,10 @@ namespace Torrozo.Triton160.UI.ViewModel
             }
         }
 
-        [Subscription(StateData.PM_STAUS, "System")]
+        [Subscription(StateData.CurrentModuleState, "PM")]
         public int PMStatus { get; set; }
 
-        [Subscription(StateData.LEAK_CHECK_ELAPSE_TIME, "System")]
+        [Subscription(StateData.LeakCheckElapseTime, "PM")]
         public string LeakCheckElapseTime { get; set; }
 
         [IgnorePropertyChange]
@@ -233,27 +233,27 @@ namespace Torrozo.Triton160.UI.ViewModel
             switch (param)
             {
                 case "PowerOn":
-                    Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(), AITRfOperation.EnableRf.ToString(), "true");
+                    Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(), AITRfOperation.EnableRf.ToString(), "true");
                     break;
                 case "PowerOff":
-                    Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(), AITRfOperation.EnableRf.ToString(), "false");
+                    Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(), AITRfOperation.EnableRf.ToString(), "false");
                     break;
                 case "SetPower":
-                    Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(), AITRfOperation.Power.ToString(), RfDataSetPoint.PowerSetPoint.ToString());
+                    Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(), AITRfOperation.Power.ToString(), RfDataSetPoint.PowerSetPoint.ToString());
                     break;
                 case "SetMatchManualMode":
-                    Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(), AITRfOperation.MatchMode.ToString(), ((int)AITRfMatchMode.Manual).ToString());
+                    Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(), AITRfOperation.MatchMode.ToString(), ((int)AITRfMatchMode.Manual).ToString());
                     SetConfig("System_MatchMode", ((int)AITRfMatchMode.Manual).ToString());
                     break;
                 case "SetMatchAutoMode":
-                    Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(), AITRfOperation.MatchMode.ToString(), ((int)AITRfMatchMode.Auto).ToString());
+                    Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(), AITRfOperation.MatchMode.ToString(), ((int)AITRfMatchMode.Auto).ToString());
                     SetConfig("System_MatchMode", ((int)AITRfMatchMode.Auto).ToString());
                     break;
                 case "SetC1":
                     {
                         if (RfDataSetPoint.MatchPositionC1SetPoint >= 0 && RfDataSetPoint.MatchPositionC1SetPoint <= 100)
                         {
-                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(),
+                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(),
                                         AITRfOperation.MatchPositionC1.ToString(), RfDataSetPoint.MatchPositionC1SetPoint.ToString());
                             SetConfig("System_MatchPositionC1", RfDataSetPoint.MatchPositionC1SetPoint.ToString());
                         }
@@ -269,7 +269,7 @@ namespace Torrozo.Triton160.UI.ViewModel
                         RfDataSetPoint.InvokePropertyChanged("MatchPositionC1SetPoint");
                         if (RfDataSetPoint.MatchPositionC1SetPoint >= 0 && RfDataSetPoint.MatchPositionC1SetPoint <= 100)
                         {
-                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(),
+                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(),
                                         AITRfOperation.MatchPositionC1.ToString(), RfDataSetPoint.MatchPositionC1SetPoint.ToString());
                             SetConfig("System_MatchPositionC1", RfDataSetPoint.MatchPositionC1SetPoint.ToString());
                         }
@@ -285,7 +285,7 @@ namespace Torrozo.Triton160.UI.ViewModel
                         RfDataSetPoint.InvokePropertyChanged("MatchPositionC1SetPoint");
                         if (RfDataSetPoint.MatchPositionC1SetPoint >= 0 && RfDataSetPoint.MatchPositionC1SetPoint <= 100)
                         {
-                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(),
+                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(),
                                         AITRfOperation.MatchPositionC1.ToString(), RfDataSetPoint.MatchPositionC1SetPoint.ToString());
                             SetConfig("System_MatchPositionC1", RfDataSetPoint.MatchPositionC1SetPoint.ToString());
                         }
@@ -301,7 +301,7 @@ namespace Torrozo.Triton160.UI.ViewModel
                         RfDataSetPoint.InvokePropertyChanged("MatchPositionC1SetPoint");
                         if (RfDataSetPoint.MatchPositionC1SetPoint >= 0 && RfDataSetPoint.MatchPositionC1SetPoint <= 100)
                         {
-                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(),
+                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(),
                                         AITRfOperation.MatchPositionC1.ToString(), RfDataSetPoint.MatchPositionC1SetPoint.ToString());
                             SetConfig("System_MatchPositionC1", RfDataSetPoint.MatchPositionC1SetPoint.ToString());
                         }
@@ -317,7 +317,7 @@ namespace Torrozo.Triton160.UI.ViewModel
                         RfDataSetPoint.InvokePropertyChanged("MatchPositionC1SetPoint");
                         if (RfDataSetPoint.MatchPositionC1SetPoint >= 0 && RfDataSetPoint.MatchPositionC1SetPoint <= 100)
                         {
-                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(),
+                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(),
                                         AITRfOperation.MatchPositionC1.ToString(), RfDataSetPoint.MatchPositionC1SetPoint.ToString());
                             SetConfig("System_MatchPositionC1", RfDataSetPoint.MatchPositionC1SetPoint.ToString());
                         }
@@ -331,7 +331,7 @@ namespace Torrozo.Triton160.UI.ViewModel
                     {
                         if (RfDataSetPoint.MatchPositionC2SetPoint >= 0 && RfDataSetPoint.MatchPositionC2SetPoint <= 100)
                         {
-                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(),
+                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(),
                                         AITRfOperation.MatchPositionC2.ToString(), RfDataSetPoint.MatchPositionC2SetPoint.ToString());
                             SetConfig("System_MatchPositionC2", RfDataSetPoint.MatchPositionC2SetPoint.ToString());
                         }
@@ -347,7 +347,7 @@ namespace Torrozo.Triton160.UI.ViewModel
                         RfDataSetPoint.InvokePropertyChanged("MatchPositionC2SetPoint");
                         if (RfDataSetPoint.MatchPositionC2SetPoint >= 0 && RfDataSetPoint.MatchPositionC2SetPoint <= 100)
                         {
-                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(),
+                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(),
                                         AITRfOperation.MatchPositionC2.ToString(), RfDataSetPoint.MatchPositionC2SetPoint.ToString());
                             SetConfig("System_MatchPositionC2", RfDataSetPoint.MatchPositionC2SetPoint.ToString());
                         }
@@ -363,7 +363,7 @@ namespace Torrozo.Triton160.UI.ViewModel
                         RfDataSetPoint.InvokePropertyChanged("MatchPositionC2SetPoint");
                         if (RfDataSetPoint.MatchPositionC2SetPoint >= 0 && RfDataSetPoint.MatchPositionC2SetPoint <= 100)
                         {
-                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(),
+                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(),
                                         AITRfOperation.MatchPositionC2.ToString(), RfDataSetPoint.MatchPositionC2SetPoint.ToString());
                             SetConfig("System_MatchPositionC2", RfDataSetPoint.MatchPositionC2SetPoint.ToString());
                         }
@@ -379,7 +379,7 @@ namespace Torrozo.Triton160.UI.ViewModel
                         RfDataSetPoint.InvokePropertyChanged("MatchPositionC2SetPoint");
                         if (RfDataSetPoint.MatchPositionC2SetPoint >= 0 && RfDataSetPoint.MatchPositionC2SetPoint <= 100)
                         {
-                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(),
+                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(),
                                         AITRfOperation.MatchPositionC2.ToString(), RfDataSetPoint.MatchPositionC2SetPoint.ToString());
                             SetConfig("System_MatchPositionC2", RfDataSetPoint.MatchPositionC2SetPoint.ToString());
                         }
@@ -395,7 +395,7 @@ namespace Torrozo.Triton160.UI.ViewModel
                         RfDataSetPoint.InvokePropertyChanged("MatchPositionC2SetPoint");
                         if (RfDataSetPoint.MatchPositionC2SetPoint >= 0 && RfDataSetPoint.MatchPositionC2SetPoint <= 100)
                         {
-                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceOperation.ToString(), TritonDevice.Rf.ToString(),
+                            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), TritonDevice.Rf.ToString(),
                                         AITRfOperation.MatchPositionC2.ToString(), RfDataSetPoint.MatchPositionC2SetPoint.ToString());
                             SetConfig("System_MatchPositionC2", RfDataSetPoint.MatchPositionC2SetPoint.ToString());
                         }
@@ -411,12 +411,12 @@ namespace Torrozo.Triton160.UI.ViewModel
 
         private void SetConfig(string config, string value)
         {
-            Singleton<Triton160UiSystem>.Instance.WCF.Invoker.DoOperation(TritonOperation.SetConfig.ToString(), config, value);
+            Singleton<Triton160UiSystem>.Instance.WCF.Invoker.DoOperation(TritonOperation.SCCommand.ToString(), config, value);
         }
 
         private void LeakCheck(object param)
         {
-            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.RunRate.ToString(),
+            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.LeakCheck.ToString(),
                 LeakCheckPumpDownTimeSetPoint,
                 LeakCheckTimeSetPoint,
                 LeakCheckModeSetPoint,
@@ -430,7 +430,7 @@ namespace Torrozo.Triton160.UI.ViewModel
         private void AbortLeakCheck(object param)
         {
             if (MessageBox.Show(Resources.LeakCheckViewModel_AbortLeakCheck_DoYouWantToStopCurrentLeakCheckRunning, "JetPlasma", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
-                Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.AbortRate.ToString());
+                Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.Abort.ToString());
 
         }
 
@@ -442,7 +442,7 @@ namespace Torrozo.Triton160.UI.ViewModel
                 return;
             }
             if (MessageBox.Show(Resources.LeakCheckViewModel_DeleteLeakCheck_DoYouWantToDeleteCurrentLeakCheckResult, "JetPlasma", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
-                Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeleteLeakCheck.ToString(), CurrentLeakCheckResultItem.Id);
+                Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.LeakCheckResultDelete.ToString(), CurrentLeakCheckResultItem.Id);
             UpdateLeakCheckResult();
         }
     }

@@ -22,10 +22,10 @@ namespace Torrozo.Triton160.UI.ViewModel
 {
     public class HardwareConfigViewModel : UIViewModelBase
     {
-        [Subscription(TritonDevice.System_RF1, "Device.System")]
+        [Subscription(TritonDevice.StatisticsRfOnTime, "Device.System")]
         public AITStatisticsData RfStatistics { get; set; }
 
-        [Subscription(TritonDevice.System_PMPumpL, "Device.System")]
+        [Subscription(TritonDevice.StatisticsPumpOnTime, "Device.System")]
         public AITStatisticsData PumpStatistics { get; set; }
 
         public ICommand SetConfigCommand
@@ -99,7 +99,7 @@ namespace Torrozo.Triton160.UI.ViewModel
                             if (objProperty.Name == items[2])
                             {
                                 setPointValue = objProperty.GetValue(obj, null);
-                                Singleton<Triton160UiSystem>.Instance.WCF.InvokeService_DoOperation(TritonOperation.SetPMConfig.ToString(), key, setPointValue);
+                                Singleton<Triton160UiSystem>.Instance.WCF.InvokeService_DoOperation(TritonOperation.SCCommand.ToString(), key, setPointValue);
                                 // Both loops stop at the first name match. An entry whose names
                                 // match no property sends nothing and logs nothing.
                                 break;
@@ -116,7 +116,7 @@ namespace Torrozo.Triton160.UI.ViewModel
         /// </summary>
         void Reset(object param)
         {
-            Singleton<Triton160UiSystem>.Instance.WCF.InvokeService_DoOperation(TritonOperation.SetStatisticsParam.ToString(), param.ToString(), AITStatisticsOperation.ResetPMInterval.ToString());
+            Singleton<Triton160UiSystem>.Instance.WCF.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(), param.ToString(), AITStatisticsOperation.ResetPMInterval.ToString());
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace Torrozo.Triton160.UI.ViewModel
         {
             if (this.RfStatistics == null)
             {
-                string propertyName = "Device.System." + TritonDevice.System_RF1;
+                string propertyName = "Device.System." + TritonDevice.StatisticsRfOnTime;
                 if (data.ContainsKey(propertyName))
                 {
                     AITStatisticsData aITStatistics = data[propertyName] as AITStatisticsData;
@@ -151,7 +151,7 @@ namespace Torrozo.Triton160.UI.ViewModel
 
             if (this.PumpStatistics == null)
             {
-                string propertyName = "Device.System." + TritonDevice.System_PMPumpL;
+                string propertyName = "Device.System." + TritonDevice.StatisticsPumpOnTime;
                 if (data.ContainsKey(propertyName))
                 {
                     AITStatisticsData aITStatistics = data[propertyName] as AITStatisticsData;

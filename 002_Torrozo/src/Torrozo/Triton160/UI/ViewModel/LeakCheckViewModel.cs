@@ -29,16 +29,16 @@ namespace Torrozo.Triton160.UI.ViewModel
 
         public List<LeakCheckResultItem> LeakCheckResultList { get; set; }
 
-        [Subscription(StateData.IsAutoMode, "System")]
+        [Subscription(StateData.IsAutoMode, "PM")]
         public bool IsAutoMode { get; set; }
 
-        [Subscription(TritonDevice.System_PressureCH, "Device.System")]
+        [Subscription(TritonDevice.PressureMeterChamber, "Device.System")]
         public Torrozo.Core.Common.DeviceData.AITPressureMeterData ChamberPressure { get; set; }
 
-        [Subscription(StateData.PMStatus, "System")]
+        [Subscription(StateData.CurrentModuleState, "PM")]
         public int PMStatus { get; set; }
 
-        [Subscription(StateData.LeakCheckElapseTime, "System")]
+        [Subscription(StateData.LeakCheckElapseTime, "PM")]
         public string LeakCheckElapseTime { get; set; }
 
         public bool IsManualMode
@@ -66,13 +66,13 @@ namespace Torrozo.Triton160.UI.ViewModel
 
         /// <summary>
         /// The gas-line checkboxes apply only when the mode setpoint string equals the
-        /// ChamberAndGasLine enum name.
+        /// Pump_Vent enum name.
         /// </summary>
         public bool IsEnableGasLine
         {
             get
             {
-                return this.LeakCheckModeSetPoint ==  LeakCheckMode.ChamberAndGasLine.ToString();
+                return this.LeakCheckModeSetPoint ==  LeakCheckMode.Pump_Vent.ToString();
             }
         }
 
@@ -189,7 +189,7 @@ namespace Torrozo.Triton160.UI.ViewModel
 
         void LeakCheck(object param)
         {
-            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DoLeakCheck.ToString(), new string[]
+            Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.LeakCheck.ToString(), new string[]
                 {this.LeakCheckPumpDownTimeSetPoint,
                 this.LeakCheckTimeSetPoint,
                 this.LeakCheckModeSetPoint,
@@ -206,7 +206,7 @@ namespace Torrozo.Triton160.UI.ViewModel
         void AbortLeakCheck(object param)
         {
             if(MessageBox.Show(Resources.LeakCheckViewModel_AbortLeakCheck_DoYouWantToStopCurrentLeakCheckRunning, "JetPlasma", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
-                Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.AbortLeakCheck.ToString());
+                Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.Abort.ToString());
         }
 
         /// <summary>
@@ -222,7 +222,7 @@ namespace Torrozo.Triton160.UI.ViewModel
             }
 
             if(MessageBox.Show(Resources.LeakCheckViewModel_DeleteLeakCheck_DoYouWantToDeleteCurrentLeakCheckResult, "JetPlasma", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
-                Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.DeleteLeakCheckResult.ToString(), this.CurrentLeakCheckResultItem.Id);
+                Singleton<WcfClient>.Instance.InvokeService_DoOperation(TritonOperation.LeakCheckResultDelete.ToString(), this.CurrentLeakCheckResultItem.Id);
             // The history is reloaded whether or not the operator confirmed the delete.
             UpdateLeakCheckResult();
         }

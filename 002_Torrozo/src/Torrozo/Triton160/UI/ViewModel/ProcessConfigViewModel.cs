@@ -319,7 +319,7 @@ namespace Torrozo.Triton160.UI.ViewModel
                 return;
             }
 
-            Singleton<Triton160UiSystem>.Instance.WCF.Invoker.DoOperation(TritonOperation.SET_CONFIG.ToString(),
+            Singleton<Triton160UiSystem>.Instance.WCF.Invoker.DoOperation(TritonOperation.SCCommand.ToString(),
                new object[] { configKey, setPoint });
         }
 

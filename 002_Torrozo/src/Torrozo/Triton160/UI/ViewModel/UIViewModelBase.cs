@@ -44,7 +44,7 @@ namespace Torrozo.Triton160.UI.ViewModel
 
             DeviceFunction = (deviceName, operationName) =>
             {
-                Singleton<Triton160UiSystem>.Instance.WCF.InvokeService_DoOperation(TritonOperation.MODULE_DI.ToString(),
+                Singleton<Triton160UiSystem>.Instance.WCF.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(),
                     deviceName,
                     operationName);
             };
@@ -52,15 +52,15 @@ namespace Torrozo.Triton160.UI.ViewModel
             DeviceControlFunction = (args) =>
             {
                 if (args.Length == 2)
-                    Singleton<Triton160UiSystem>.Instance.WCF.InvokeService_DoOperation(TritonOperation.MODULE_DI.ToString(),
+                    Singleton<Triton160UiSystem>.Instance.WCF.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(),
                         args[0],
                         args[1]);
                 else if (args.Length == 3)
-                    Singleton<Triton160UiSystem>.Instance.WCF.InvokeService_DoOperation(TritonOperation.MODULE_DI.ToString(),
+                    Singleton<Triton160UiSystem>.Instance.WCF.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(),
                         args[0],
                         args[1], args[2]);
                 else if (args.Length == 4)
-                    Singleton<Triton160UiSystem>.Instance.WCF.InvokeService_DoOperation(TritonOperation.MODULE_DI.ToString(),
+                    Singleton<Triton160UiSystem>.Instance.WCF.InvokeService_DoOperation(TritonOperation.DeviceCmd.ToString(),
                         args[0],
                         args[1], args[2], args[3]);
             };

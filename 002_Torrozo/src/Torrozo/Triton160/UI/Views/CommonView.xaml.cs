@@ -15,7 +15,6 @@ using Torrozo.Core.Util;
 using Torrozo.Core.Account;
 using Torrozo.Core.WCF;
 using Torrozo.Core.Common;
-using Torrozo.Core.RT.FlowInfo;
 using Triton160.UI.ViewModel;
 using Torrozo.Core.UI.Control;
 using Torrozo.Core.RT.Event;

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Concurrent;
+using System.Reflection;
+using Torrozo.Core.Account;
+using Torrozo.Core.RT.Event;
+using Torrozo.Core.RT.OperationCenter;
+using Torrozo.Core.Util;
+using Torrozo.Triton160.UI;
+using Torrozo.Triton160.UI.Properties;
+using Torrozo.Triton160.UI.Wcf;
+using Triton160.UI.ViewModel;
+using Xunit;
+
+namespace Triton160.Tests
+{
+    /// <summary>
+    /// The operator UI's service clients against RT's services of WcfTests.Host. WPF does not run
+    /// under Mono, so the fixture does the non-WPF part of Triton160UiSystem.Initialize: the UI
+    /// event queue (set into its private field) and WcfClient.Initialize.
+    /// </summary>
+    [Collection("WCF")]
+    public class UiTests : IClassFixture<UiTests.Ui>
+    {
+        public class Ui : IDisposable
+        {
+            private readonly BlockingCollection<EventItem> _events = new BlockingCollection<EventItem>();
+
+            public Ui()
+            {
+                var ev = new UiEvent();
+                typeof(Triton160UiSystem).GetField("_event", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(Singleton<Triton160UiSystem>.Instance, ev);
+                ev.OnEvent += _events.Add;
+                ev.Start();
+                Singleton<WcfClient>.Instance.Initialize();
+            }
+
+            /// <summary>
+            /// Waits for an event with this description, dropping the others before it.
+            /// </summary>
+            public bool Got(string description)
+            {
+                EventItem item;
+                while (_events.TryTake(out item, 5000))
+                    if (item.Description == description)
+                        return true;
+                return false;
+            }
+
+            public void Dispose()
+            {
+                Singleton<WcfClient>.Instance.Terminate();
+                Singleton<Triton160UiSystem>.Instance.EV.Stop();
+            }
+        }
+
+        private readonly Ui _ui;
+
+        public UiTests(Ui ui)
+        {
+            _ui = ui;
+        }
+
+        [Fact]
+        public void OperationsWaitForTheEventRegistrationAndRtEventsReachTheUi()
+        {
+            object[] got = null;
+            OP.Subscribe("UiTestOperation", (cmd, args) => { got = args; return true; });
+            Assert.True(_ui.Got(Resources.WcfClient_Register_Connected_with_rt));
+
+            new WcfClient().InvokeService_DoOperation("UiTestOperation", 5, "abc");
+            Assert.True(_ui.Got("未连接控制系统，无法操作UiTestOperation(5,abc,)"));
+            Assert.Null(got);
+
+            Singleton<WcfClient>.Instance.InvokeService_DoOperation("UiTestOperation", 5, "abc");
+            Assert.Equal(new object[] { 5, "abc" }, got);
+
+            string tag = Guid.NewGuid().ToString();
+            EV.PostPopDialogMessage(EventLevel.Info, tag, "");
+            Assert.True(_ui.Got(tag));
+        }
+
+        [Fact]
+        public void LoginKeepsTheAccountForTheSessionAndLogoffEndsIt()
+        {
+            var account = Singleton<WcfClient>.Instance.Account;
+            Assert.Null(account.Login("admin", "wrong").AccountInfo);
+            new LoginViewModel().SetLoginResult(account.Login("admin", "admin"));
+            Assert.Equal("admin", ((Account)Globals.Session["CurrentUser"]).AccountId);
+            Assert.Equal("Administrator", account.GetAccountInfo("admin").AccountInfo.Role);
+            account.Logout("admin");
+            Assert.Null(account.GetAccountInfo("admin").SessionId);
+        }
+    }
+}

@@ -4,7 +4,6 @@
  * screen is hidden. Typed text can be filtered to digits and dots.
  */
 using Torrozo.Core.UI.MVVM;
-using Torrozo.Triton160.Module.Chamber;
 using Torrozo.Triton160.UI.ViewModel;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Torrozo.Core.Account;
 using Torrozo.Core.RT.Event;
@@ -90,6 +92,26 @@ namespace Triton160.Tests
             Assert.Equal("Administrator", account.GetAccountInfo("admin").AccountInfo.Role);
             account.Logout("admin");
             Assert.Null(account.GetAccountInfo("admin").SessionId);
+        }
+
+        [Fact]
+        public void OverviewSendsGasFlowSetPointsAsDoublesAndRfPowerAfterThePowerWithItsOnTime()
+        {
+            // RT's GasFlowRoutine casts each argument to double and RfPowerRoutine reads the on
+            // time from args[0]; the power goes first through Rf's device command.
+            var sent = new List<Tuple<string, object[]>>();
+            foreach (string op in new[] { "GasFlow", "DeviceCmd", "RfPower" })
+                OP.Subscribe(op, (cmd, args) => { sent.Add(Tuple.Create(cmd, args)); return true; });
+            var vm = new OverviewViewModel { MfcSetPoint1 = "10", MfcSetPoint3 = "2.5", RfPowerSetPoint = "150", RfOnTimeSetPoint = "20" };
+            vm.Rf.ScalePower = 300;
+
+            vm.GasFlowCommand.Execute(null);
+            vm.RfPowerCommand.Execute(null);
+
+            Assert.Equal(new[] { "GasFlow", "DeviceCmd", "RfPower" }, sent.Select(s => s.Item1));
+            Assert.Equal(new object[] { 10.0, 0.0, 2.5, 0.0, 0.0 }, sent[0].Item2);
+            Assert.Equal(new object[] { "Rf", "Power", "150" }, sent[1].Item2);
+            Assert.Equal(new object[] { 20.0 }, sent[2].Item2);
         }
     }
 }

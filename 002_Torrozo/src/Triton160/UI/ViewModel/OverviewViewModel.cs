@@ -161,7 +161,8 @@ namespace Triton160.UI.ViewModel
         }
 
         /// <summary>
-        /// GasFlow takes the five set points as boxed doubles; at least one must be above 0.
+        /// GasFlow takes the five set points as boxed doubles; each must be a number (or empty)
+        /// and at least one above 0.
         /// </summary>
         private void DoGasFlow(object param)
         {
@@ -173,8 +174,8 @@ namespace Triton160.UI.ViewModel
                 double value = 0;
                 if (!string.IsNullOrEmpty(texts[i]) && !TryParse(texts[i], out value))
                 {
-                    anyFlow = false;
-                    break;
+                    Warn(Resources.OverviewViewModel_DoGasFlow_SetFlowValueBeforeFlowingGas);
+                    return;
                 }
                 setPoints[i] = value;
                 anyFlow |= value > 0;

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
-using Torrozo.Core.RT.WCFProxy;
 using Torrozo.Core.UI.MVVM;
 using Torrozo.Triton160.UI;
-using Torrozo.UI.Commands;
 using Torrozo.UI.RecipeEditor;
 using Torrozo.Core.RT.RecipeCenter;
 using Torrozo.Core.RT.Log;
-using Torrozo.UI.RecipeEditor.Misc;
 using Torrozo.Core.RT.SCCore;
 using DataAnalysisControl;
 using Torrozo.Core.RT.DataCenter;
@@ -51,11 +48,26 @@ namespace Triton160.UI.ViewModel
         private string _currentRecipeName = string.Empty;
         private IUiRecipeManager _recipeManager;
         private string _chamberId;
+        private readonly RecipeTable _table = new RecipeTable();
 
         public RecipeEditorViewModel(IUiRecipeManager recipeManager, string chamberId)
         {
             this._recipeManager = recipeManager;
             this._chamberId = chamberId;
+            RecipeRows = _table;
+            RecipeHead = _table.Head;
+            OpenLocalRecipeCommand = new DelegateCommand<string>(name => Errors = _table.Load(RecipeFormat, LoadRecipe(CurrentRecipeName = name)));
+            RightClickCommand = new DelegateCommand<string>(_table.EditSteps);
+            RecipeHelpDocCommand = new DelegateCommand<object>(o => MessageBox.Show(_table.HelpText));
+            SaveRecipeCommand = new DelegateCommand<object>(o => { if (!SaveRecipe(CurrentRecipeName, _table.ToXml())) MessageBox.Show(Application.Current.TryFindResource("RecipeEditorView_Failed") as string); }, o => CurrentRecipeName != "");
+            UndoCommand = new DelegateCommand<object>(o => _table.Undo(), o => _table.CanUndo);
+            RedoCommand = new DelegateCommand<object>(o => _table.Redo(), o => _table.CanRedo);
+            ExpandGroupCommand = new DelegateCommand<object>(o => _table.ExpandGroups(true));
+            CollapseGroupCommand = new DelegateCommand<object>(o => _table.ExpandGroups(false));
+            ToggleHideSameCommand = new DelegateCommand<object>(o => _table.ToggleHideSame());
+            RecipeExport2ExcelCommand = new DelegateCommand<string>(_table.Export);
+            ShowDetailedErrInfoCommand = new DelegateCommand<object>(o => MessageBox.Show(Errors));
+            EditRecipeInfoCommand = new DelegateCommand<object>(o => { RecipeInfoTextVisibility = RecipeInfoTextVisibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible; InvokePropertyChanged("RecipeInfoTextVisibility"); });
             _config.SetKeys(new List<string>()
             {
                 "BarcodeConfig_EnableBarcode",

@@ -19,7 +19,7 @@ namespace Triton160.Tests
     /// event queue (set into its private field) and WcfClient.Initialize.
     /// </summary>
     [Collection("WCF")]
-    public class UiTests : IClassFixture<UiTests.Ui>
+    public partial class UiTests : IClassFixture<UiTests.Ui>
     {
         public class Ui : IDisposable
         {

@@ -31,6 +31,11 @@ namespace Torrozo.UI.RecipeEditor
         /// </summary>
         public string InputType { get; set; }
 
+        /// <summary>
+        /// The format's value for a new step, or for a step that lacks the parameter.
+        /// </summary>
+        public string Default { get; set; }
+
         public TorrozoTableRecipeFormatCatalogGroup Group { get; set; }
 
         /// <summary>

@@ -100,7 +100,7 @@ namespace Torrozo.UI.RecipeEditor
         }
 
         /// <summary>
-        /// "Add" appends a step with the values of the last one; "Remove" removes the last step
+        /// "Add" appends a step with the format's default values; "Remove" removes the last step
         /// (one step always stays).
         /// </summary>
         public void EditSteps(string action)
@@ -114,7 +114,7 @@ namespace Torrozo.UI.RecipeEditor
             else if (action == "Add")
             {
                 foreach (RecipeRow row in this)
-                    row.Values.Add(row.ControlName == StepNo ? (StepCount + 1).ToString() : row.Values.LastOrDefault());
+                    row.Values.Add(row.ControlName == StepNo ? (StepCount + 1).ToString() : row.Default);
                 StepCount++;
             }
             else
@@ -194,10 +194,11 @@ namespace Torrozo.UI.RecipeEditor
                         DisplayName = (string)item.Attribute("DisplayName"),
                         Unit = (string)item.Attribute("Unit"),
                         InputType = (string)item.Attribute("InputType"),
+                        Default = (string)item.Attribute("Default") ?? "",
                         Group = catalogGroup,
                     };
                     foreach (XElement step in steps)
-                        row.Values.Add((string)step.Attribute(row.ControlName) ?? (string)item.Attribute("Default") ?? "");
+                        row.Values.Add((string)step.Attribute(row.ControlName) ?? row.Default);
                     rows.Add(row);
                     help.Add(string.Join(" ", catalogGroup.DisplayName + " / " + row.DisplayName + ":", row.InputType, row.Unit,
                         item.Attribute("Min") == null ? "" : (string)item.Attribute("Min") + ".." + (string)item.Attribute("Max"),

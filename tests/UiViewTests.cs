@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Torrozo.Core.RT.DBCore;
+using Torrozo.Core.RT.Event;
+using Torrozo.Core.RT.RecipeCenter;
+using Torrozo.Core.Util;
+using Torrozo.RT;
+using Torrozo.UI.RecipeEditor;
+using Triton160.UI.ViewModel;
+using Xunit;
+
+namespace Triton160.Tests
+{
+    /// <summary>
+    /// The recipe editor and the event history of the UI against RT's services and database.
+    /// </summary>
+    public partial class UiTests
+    {
+        /// <summary>
+        /// Against RT's recipe store itself: RT's RecipeService does not build yet (it joins with
+        /// PMEntity); then store becomes the UI's new UiRecipeManager() (LoadRecipe without true).
+        /// </summary>
+        [Fact]
+        public void TheRecipeEditorEditsAStoreRecipeAndSavesOneRtAccepts()
+        {
+            const string M = "Triton160";
+            var store = Singleton<RecipeFileManager>.Instance;
+            store.Initialize(new RtRecipeFileContext());
+            string name = "U" + Guid.NewGuid().ToString("N"), format = store.GetRecipeFormatXml(M);
+            var table = new RecipeTable();
+            Func<string, IEnumerable<string>> values = c => table.Single(r => r.ControlName == c).Values;
+
+            Assert.Equal("", table.Load(format, store.LoadRecipe(M, "Example", true)));
+            table.Single(r => r.ControlName == "Rf.SetPower").Values[1] = "150";
+            table.EditSteps("Add");
+            table.Undo();
+            Assert.Equal(new[] { "1", "2", "3" }, values("StepNo"));
+            table.Redo();
+            Assert.True(store.SaveAsRecipe(M, name, table.ToXml()));
+
+            string saved = store.LoadRecipe(M, name, true);
+            List<string> reasons;
+            Assert.True(store.CheckRecipe(M, saved, out reasons), string.Join(";", reasons ?? new List<string>()));
+            Assert.Equal("", table.Load(format, saved));
+            Assert.Equal(new[] { "0", "150", "0", "0" }, values("Rf.SetPower"));
+            Assert.Equal(new[] { "Loop 2", "Loop End", "" }, values("Loop").Skip(1));
+            Assert.True(store.DeleteRecipe(M, name));
+        }
+
+        [Fact]
+        public void TheEventHistoryShowsTheEventsOfTheChosenDaysNewestFirst()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(DatabaseTests).TypeHandle);
+            var db = Singleton<DatabaseManager>.Instance;
+            var day = new DateTime(2001, 3, 4);
+            db.ExecuteNonQuery("DELETE FROM \"EventData\" WHERE \"OccuringTime\" BETWEEN @p0 AND @p1", day.AddDays(-1), day.AddDays(2));
+            foreach (var time in new[] { day.AddSeconds(-1), day.AddHours(9), day.AddHours(23), day.AddDays(1) })
+                db.ExecuteNonQuery("INSERT INTO \"EventData\" (\"OccuringTime\", \"Type\", \"Level\", \"Description\") VALUES (@p0, 'Log', 'Info', @p1)", time, time.ToString("dd HH"));
+
+            var events = new JetEventViewModel() { BeginDate = day, EndDate = day };
+            events.UpdateEvents();
+            Assert.Equal(new[] { "04 23", "04 09" }, events.Events.Select(e => e.Description));
+        }
+    }
+}

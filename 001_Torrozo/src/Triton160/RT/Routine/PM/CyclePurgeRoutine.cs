@@ -6,8 +6,6 @@ using Torrozo.Core.RT.OperationCenter;
 using Torrozo.Core.RT.Routine;
 using Torrozo.Core.RT.SCCore;
 using Torrozo.RT.Properties;
-using Torrozo.Triton160.DAL;
-using Torrozo.Triton160.RT.Device.Unit;
 
 namespace Torrozo.Triton160.RT.Routine.PM
 {

@@ -1,19 +1,14 @@
 using System;
 
 using Torrozo.Common.Util;
-using Torrozo.Core.RT.Alarm;
 using Torrozo.Core.RT.Device.Unit;
 using Torrozo.Core.RT.Event;
 using Torrozo.Core.RT.Log;
 using Torrozo.Triton160.RT.Device;
-using Torrozo.Triton160.RT.Event;
 using Torrozo.Core.RT.Routine;
 using Torrozo.Core.RT.SCCore;
 using Torrozo.Platform;
 using Torrozo.RT.Properties;
-using Torrozo.Triton160.DAL;
-using Torrozo.Triton160.DAL.Alarm;
-using Torrozo.Triton160.RT.Device.Unit;
 
 namespace Torrozo.Triton160.RT.Routine.PM
 {

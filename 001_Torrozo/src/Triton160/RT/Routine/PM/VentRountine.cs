@@ -60,7 +60,7 @@ namespace Torrozo.Triton160.RT.Routine.PM
 				CheckPSWCommunaction((int)Routine.CheckPSW, Properties.Resources.VentRountine_Monitor_CheckSensor, Notify, Stop);
 				// The pumping valve must be closed before venting so the pump line is not opened
 				// to the venting chamber.
-				CloseValve((int)Routine.ClosePumpValve2, Properties.Resources.VentRountine_Monitor_PumpingOpenValve,
+				CloseValve((int)Routine.ClosePumpValve2, Properties.Resources.VentRountine_Monitor_PumpingCloseValve,
 					DeviceModel.ValveChamberPumping, valveOpenCloseTimeout, Notify, Stop);
 				CloseAllValve((int)Routine.CloseALLValve, Properties.Resources.VentRountine_Monitor_CloseAllTheValve, 10, Notify, Stop);
 				// Step ids run out of enum order here; each step keeps its own id, so the order of

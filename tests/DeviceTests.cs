@@ -6,12 +6,14 @@ using Torrozo.Core.RT.DataCenter;
 using Torrozo.Core.RT.Device;
 using Torrozo.Core.RT.Device.Unit;
 using Torrozo.Core.RT.Event;
+using Torrozo.Core.RT.Fsm;
 using Torrozo.Core.RT.IOCore;
 using Torrozo.Core.RT.SCCore;
 using Torrozo.Core.RT.Simulator;
 using Torrozo.Core.Util;
 using Torrozo.Triton160.Common;
 using Torrozo.Triton160.RT.Device;
+using Torrozo.Triton160.RT.Module;
 using Xunit;
 
 namespace Triton160.Tests
@@ -19,23 +21,14 @@ namespace Triton160.Tests
     [Collection("IO")]
     public class DeviceTests
     {
-        private static int _pmState = (int)PMState.Idle;
-
         /// <summary>
         /// The devices of the real Config/DeviceModel.Hz.xml on the simulator's IO, monitored by the
-        /// running device entity, as RtApplication and InitRoutine start them; a fake PM state.
+        /// running device entity, with PM giving the state the tower shows.
         /// </summary>
-        private static readonly Lazy<IOGroupManager> Io = new Lazy<IOGroupManager>(() =>
+        private static Lazy<IOGroupManager> Io
         {
-            var io = IoSimulatorTests.Io.Value;
-            Assert.True(Singleton<SCManager>.Instance.Initialize());
-            Singleton<EventManager>.Instance.Initialize(PathManager.GetCfgDir() + "EventDefine.xml", true, false, false, PathManager.GetCfgDir() + "RtEventDefine.xml");
-            DATA.Subscribe("PM", "CurrentModuleState", () => _pmState);
-            Singleton<DeviceManager>.Instance.Initialize(PathManager.GetCfgDir() + "DeviceModel.Hz.xml", "Triton160");
-            Singleton<DeviceEntity>.Instance.Initialize();
-            IoSimulatorTests.Until(() => Singleton<DeviceEntity>.Instance.Running);
-            return io;
-        });
+            get { return IoSimulatorTests.Io; }
+        }
 
         private static void Lights(IOGroupManager io, bool red, bool yellow, bool green, bool buzzer)
         {
@@ -52,13 +45,15 @@ namespace Triton160.Tests
             Assert.Null(DEVICE.GetDevice<IoMfc>("ValveMfc1"));
             Assert.Null(DEVICE.GetDevice<IoValve>(TritonDevice.T160.ToString()));
 
+            foreach (var valve in DEVICE.GetDevice<IoValve>())
+                Assert.True(valve.TurnValve(false, out reason));
             Lights(io, false, true, false, false);
             Assert.True(DeviceModel.ValveMfc1.TurnValve(true, out reason));
             Lights(io, false, false, true, false);
             Assert.True(DeviceModel.ValveMfc1.TurnValve(false, out reason));
             Lights(io, false, true, false, false);
 
-            _pmState = (int)PMState.Error;
+            Singleton<PMEntity>.Instance.PostMsg(FSM_MSG.ALARM);
             try
             {
                 Lights(io, true, false, false, true);
@@ -71,7 +66,7 @@ namespace Triton160.Tests
             }
             finally
             {
-                _pmState = (int)PMState.Idle;
+                Singleton<PMEntity>.Instance.PostMsg(PMEntity.MSG.Reset);
             }
             Lights(io, false, true, false, false);
         }

@@ -2,12 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Torrozo.Common.Util;
+using Torrozo.Core.RT.Event;
 using Torrozo.Core.RT.IOCore;
+using Torrozo.Core.RT.RecipeCenter;
+using Torrozo.Core.RT.SCCore;
 using Torrozo.Core.RT.Simulator;
 using Torrozo.Core.Util;
+using Torrozo.RT;
+using Torrozo.RT.Module;
 using Torrozo.Triton160.Common;
+using Torrozo.Triton160.RT.Device;
+using Torrozo.Triton160.RT.Module;
 using Torrozo.Triton160.RT.PLC;
 using Xunit;
 
@@ -17,25 +25,35 @@ namespace Triton160.Tests
     public class IoSimulatorTests
     {
         /// <summary>
-        /// The IO layer on the real Config files and the simulator PLC, joined as RtApplication
-        /// and InitRoutine do, once per process.
+        /// The whole RT stack once per process, started as RtApplication does (database, events,
+        /// recipes, settings, IO layer, devices) and then RouteManager: the simulator PLC, the
+        /// device entity and PM, which it sends to Idle.
         /// </summary>
         internal static readonly Lazy<IOGroupManager> Io = new Lazy<IOGroupManager>(() =>
         {
             string cfg = PathManager.GetCfgDir();
+            RuntimeHelpers.RunClassConstructor(typeof(DatabaseTests).TypeHandle);
+            Singleton<EventManager>.Instance.Initialize(cfg + "EventDefine.xml", true, false, false, cfg + "RtEventDefine.xml");
+            Singleton<RecipeFileManager>.Instance.Initialize(new RtRecipeFileContext());
+            Assert.True(Singleton<SCManager>.Instance.Initialize());
+            Assert.True(SC.GetValue<bool>("System_IsSimulatorMode"));
+            Singleton<LeakCheckResultManager>.Instance.Initialize();
             Assert.True(Singleton<IOGroupManager>.Instance.Initialize(
                 new Dictionary<string, string> { { "local", cfg + "_ioDefineTriton160.xml" } }, cfg + "Interlock.triton160.xml",
                 new Dictionary<string, int[]> { { "local", new[] { 20, 0, 2000, 1000 } } }, typeof(LogicDi).GetFields().Select(f => f.Name).ToList()));
-            Assert.True(Singleton<PLCDummyEntity>.Instance.Initialize());
+            Singleton<DeviceManager>.Instance.Initialize(cfg + "DeviceModel.Hz.xml", "Triton160");
+            Singleton<RouteManager>.Instance.Initialize();
+            Until(() => Singleton<PMEntity>.Instance.IsIdle, 10000);
+            Assert.True(Singleton<PLCDummyEntity>.Instance.Running && Singleton<DeviceEntity>.Instance.Running);
             return Singleton<IOGroupManager>.Instance;
         });
 
-        internal static void Until(Func<bool> done)
+        internal static void Until(Func<bool> done, int ms = 4000)
         {
             var watch = Stopwatch.StartNew();
             while (!done())
             {
-                Assert.True(watch.ElapsedMilliseconds < 4000, "timed out");
+                Assert.True(watch.ElapsedMilliseconds < ms, "timed out");
                 Thread.Sleep(20);
             }
         }
@@ -45,7 +63,10 @@ namespace Triton160.Tests
         {
             var io = Io.Value;
             string reason;
-            Until(() => io.GetAI("AI_Chamber_real_pressure_fb_") > 0);
+            // The chamber is put at 50000, whatever the jobs before left.
+            Singleton<AiForce>.Instance.ForceValues["AI_Chamber_real_pressure_fb_"] = 50000;
+            Until(() => io.GetAI("AI_Chamber_real_pressure_fb_") >= 45000);
+            Singleton<AiForce>.Instance.ForceValues.Remove("AI_Chamber_real_pressure_fb_");
             float pressure = io.GetAI("AI_Chamber_real_pressure_fb_");
 
             Assert.True(io.SetDO("DO_Pumping_valve_", true, out reason));

@@ -6,5 +6,6 @@ namespace Torrozo.Core.Equipment.SusceptorDefine
     public enum SusceptorStatus
     {
         Finished,
+        Aborted,
     }
 }

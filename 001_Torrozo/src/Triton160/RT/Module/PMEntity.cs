@@ -13,7 +13,6 @@ using Torrozo.Triton160.RT.Device;
 using Torrozo.Core.Common;
 using Torrozo.RT.Properties;
 using Torrozo.RT.FactoryAutomation;
-using System.Windows;
 using Torrozo.Core.Util;
 using Torrozo.Triton160.RT.Routine.PM;
 using Torrozo.Triton160.RT.Routine.Process;
@@ -542,6 +541,10 @@ namespace Torrozo.Triton160.RT.Module
                 sparam.Add("RecipeId", preProcessRoutine.CurrentRecipeBaseName);
 
                 EV.Notify(EventLotFinished, sparam);
+                // The run ends here, before any post-process ends, so its record is closed as
+                // aborted.
+                if (CurrentRunningJob != null)
+                    Singleton<ProcessRecorder>.Instance.EndRecipeProcess(CurrentRunningJob.RecipeRunId, Torrozo.Core.Equipment.SusceptorDefine.SusceptorStatus.Aborted);
             }
 
             return true;

@@ -11,7 +11,6 @@ using Torrozo.Core.RT.RecipeCenter;
 using Torrozo.Core.RT.SCCore;
 using Torrozo.Core.Util;
 using Torrozo.Core.RT.IOCore;
-using Torrozo.Core.RT.CommonData;
 using Torrozo.Triton160.RT.Device;
 using Torrozo.Triton160.RT.Module;
 using Torrozo.Triton160.RT.PLC;
@@ -206,8 +205,8 @@ namespace Torrozo.Triton160.RT.Routine.Process
 
         /// <summary>
         /// Exit always sounds the buzzer and sets the yellow light when a signal tower exists, then
-        /// closes the recipe record as Finished. It reads CurrentRunningJob without checking for
-        /// null.
+        /// closes the recipe record as Finished, or as Aborted after an aborted run. It reads
+        /// CurrentRunningJob without checking for null.
         /// </summary>
         public void Exit()
         {
@@ -218,7 +217,7 @@ namespace Torrozo.Triton160.RT.Routine.Process
                 DeviceModel.SignalTower.SetLight(LightType.YELLOW, LightStatus.ON);
             }
             // This depends on PreProcess.Start having set CurrentRunningJob on PMEntity.
-            Singleton<ProcessRecorder>.Instance.EndRecipeProcess(Singleton<PMEntity>.Instance.CurrentRunningJob.RecipeRunId, SusceptorStatus.Finished);
+            Singleton<ProcessRecorder>.Instance.EndRecipeProcess(Singleton<PMEntity>.Instance.CurrentRunningJob.RecipeRunId, Singleton<PMEntity>.Instance.CurrentRunningJob.JobResult == Torrozo.Core.RT.Job.JobStatus.Aborted ? SusceptorStatus.Aborted : SusceptorStatus.Finished);
         }
 
         private void Notify(string message)

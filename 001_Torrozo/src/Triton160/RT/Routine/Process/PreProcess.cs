@@ -11,7 +11,6 @@ using Torrozo.Core.RT.RecipeCenter;
 using Torrozo.Core.RT.SCCore;
 using Torrozo.Core.Util;
 using Torrozo.Core.RT.IOCore;
-using Torrozo.Core.RT.CommonData;
 using Torrozo.Triton160.RT.Device;
 using Torrozo.Triton160.RT.Module;
 using Torrozo.Triton160.RT.PLC;
@@ -278,6 +277,9 @@ namespace Torrozo.Triton160.RT.Routine.Process
         public new Torrozo.Core.RT.Routine.Result Abort()
         {
             base.Abort();
+            // The run is not post-processed, so its record is closed here.
+            if (Singleton<PMEntity>.Instance.CurrentRunningJob != null)
+                Singleton<ProcessRecorder>.Instance.EndRecipeProcess(Singleton<PMEntity>.Instance.CurrentRunningJob.RecipeRunId, Torrozo.Core.Equipment.SusceptorDefine.SusceptorStatus.Aborted);
             return Torrozo.Core.RT.Routine.Result.DONE;
         }
         #endregion

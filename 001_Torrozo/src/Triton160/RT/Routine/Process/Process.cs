@@ -17,9 +17,7 @@ using Torrozo.Platform;
 using Torrozo.Triton160.Common;
 using Torrozo.Triton160.RT.Device;
 using Torrozo.Triton160.RT.Module;
-using Torrozo.Triton160.Recipe;
 using ModuleName = Torrozo.Triton160.Common.ModuleName;
-using Torrozo.Core.RT.Alarm;
 
 namespace Torrozo.Triton160.RT.Routine.Process
 {
@@ -245,16 +243,16 @@ namespace Torrozo.Triton160.RT.Routine.Process
                 DeviceModel.PressureControl.EnableTolerance = false;
             }
 
-            // Hours are rounded, not truncated, by Convert.ToInt32. Minutes and seconds are not
+            // Hours are whole hours, so 1 h 40 min shows as 1. Minutes and seconds are not
             // zero-padded.
             TimeSpan ts = DateTime.Now - RecipeStartTime;
             string processTime = string.Format("{0}:{1}:{2}",
-                                                        Convert.ToInt32(ts.TotalHours),
+                                                        (int)ts.TotalHours,
                                                         ts.Minutes,
                                                         ts.Seconds);
             var job = Singleton<PMEntity>.Instance.CurrentRunningJob;
-            // Any end state other than RecipeCompleted is logged as an abort. AbortRecipe also
-            // sets RecipeCompleted, so a user abort is logged as finished here.
+            // Any end state other than RecipeCompleted is logged as an abort. AbortRecipe sets
+            // Error, so a user abort is logged as aborted here.
             if (_state == RecipeEngineState.RecipeCompleted)
             {
                 Singleton<ProcessRecorder>.Instance.AddRecord(job.RecipeRunId,
@@ -508,7 +506,7 @@ namespace Torrozo.Triton160.RT.Routine.Process
                 _beginPauseTimer.Start(0);
                 
                 Singleton<ProcessRecorder>.Instance.AddRecord(Singleton<PMEntity>.Instance.CurrentRunningJob.RecipeRunId,
-                    CarrierDataType.ProcessStepPaused, (CurStepNum).ToString(), string.Format(Torrozo.RT.Properties.Resources.Process_PauseRecipe_工艺运行中当前第0步暂停, CurStepNum + 1));
+                    CarrierDataType.ProcessStepPaused, (CurStepNum + 1).ToString(), string.Format(Torrozo.RT.Properties.Resources.Process_PauseRecipe_工艺运行中当前第0步暂停, CurStepNum + 1));
                 EV.PostMessage(Module, EventEnum.RecipeRunningPause, Module, CurrentRecipeRunningName, CurStepNum + 1);
                 StopRamp();
             }
@@ -551,7 +549,7 @@ namespace Torrozo.Triton160.RT.Routine.Process
 
                 Singleton<ProcessRecorder>.Instance.AddRecord(
                     Singleton<PMEntity>.Instance.CurrentRunningJob.RecipeRunId, 
-                    CarrierDataType.ProcessStepResumed, (CurStepNum).ToString(),
+                    CarrierDataType.ProcessStepResumed, (CurStepNum + 1).ToString(),
                     string.Format("工艺运行中：当前第{0}步，取消暂停", CurStepNum + 1));
                 EV.PostMessage(Module, EventEnum.RecipeRunningResume,Module, CurrentRecipeRunningName, CurStepNum+1);
           
@@ -578,15 +576,15 @@ namespace Torrozo.Triton160.RT.Routine.Process
         public void AbortRecipe()
         {
             // A paused recipe is resumed first, so IsPaused is cleared and the timer kept right
-            // before the state is forced to RecipeCompleted.
+            // before the state is forced to Error, which Exit logs as an abort.
             ResumeRecipe();              
-            _state = RecipeEngineState.RecipeCompleted;
+            _state = RecipeEngineState.Error;
 
             CalcEstimatedRecipeEndTime();
             StopRamp();
          
             Singleton<ProcessRecorder>.Instance.AddRecord(Singleton<PMEntity>.Instance.CurrentRunningJob.RecipeRunId,
-                CarrierDataType.ProcessStepResumed, (CurStepNum).ToString(),string.Format("recipe running：aborted in step {0}", CurStepNum + 1));
+                CarrierDataType.ProcessAborted, (CurStepNum + 1).ToString(),string.Format("recipe running：aborted in step {0}", CurStepNum + 1));
             EV.PostMessage(Module, EventEnum.RecipeAborted, Module, Torrozo.RT.Properties.Resources.Process_AbortRecipe_UserAbortedRecipe);
         }
 
@@ -638,7 +636,7 @@ namespace Torrozo.Triton160.RT.Routine.Process
                 EV.PostMessage(Module,EventEnum.RecipeStepSkipped, Module, CurrentRecipeRunningName, CurStepNum+1);
 
                 Singleton<ProcessRecorder>.Instance.AddRecord(Singleton<PMEntity>.Instance.CurrentRunningJob.RecipeRunId,
-                 CarrierDataType.ProcessStepSkipped, CurStepNum.ToString(),
+                 CarrierDataType.ProcessStepSkipped, (CurStepNum + 1).ToString(),
                     string.Format("Recipe Running：current step {0}，skip to next step", CurStepNum + 1));
             }
         }
@@ -668,7 +666,7 @@ namespace Torrozo.Triton160.RT.Routine.Process
                 EV.PostMessage(Module, EventEnum.RecipeUpdateAfterRunning, Module, oldRecipeRunningName, CurStepNum+1, CurrentRecipeRunningName);                
                
                 Singleton<ProcessRecorder>.Instance.AddRecord(Singleton<PMEntity>.Instance.CurrentRunningJob.RecipeRunId,
-                      CarrierDataType.Recipe, CurStepNum.ToString(), string.Format("工艺运行中：当前第{0}步，更新程序：{1}", CurStepNum + 1, CurrentRecipeRunningName));
+                      CarrierDataType.Recipe, (CurStepNum + 1).ToString(), string.Format("工艺运行中：当前第{0}步，更新程序：{1}", CurStepNum + 1, CurrentRecipeRunningName));
                 //save history
                 Singleton<RecipeFileManager>.Instance.SaveRecipeHistory(ModuleName.Triton160.ToString(), CurrentRecipeRunningName, CurrentRecipeContent, true);               
             }

@@ -3,10 +3,7 @@ using Torrozo.Core.RT.Job;
 using Torrozo.Core.RT.DBCore;
 
 using Torrozo.Triton160.RT;
-using Torrozo.Triton160.RT.Event;
-using Torrozo.Triton160.RT.Log;
 using Torrozo.Core.Equipment.SusceptorDefine;
-using Torrozo.Triton160.DAL;
 using Torrozo.Common.Util;
 using Torrozo.Platform;
 using Torrozo.Core.RT.Device;

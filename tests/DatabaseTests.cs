@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Transactions;
 using Torrozo.Common.Util;
 using Torrozo.Core.RT.DBCore;
 using Torrozo.Core.RT.Event;
@@ -54,6 +55,18 @@ namespace Triton160.Tests
             Assert.Equal(a.AddSeconds(1), samples[3].dateTime);
             // A run without an end time is read to the end of its day.
             Assert.Equal(new[] { "S.V=2", "S.F=0" }, logs.GetHistoryData(new[] { "S.V", "S.F" }, "b").Select(x => x.dbName + "=" + x.value));
+        }
+
+        /// <summary>
+        /// Under Mono, opening a WCF host or channel leaves an ambient transaction on the thread.
+        /// </summary>
+        [Fact]
+        public void WritesDoNotJoinAnAmbientTransaction()
+        {
+            string guid = Guid.NewGuid().ToString();
+            using (new TransactionScope())
+                DB.Insert("INSERT INTO \"RecipeRunHistory\" (\"RecipeRunGuid\") VALUES ('" + guid + "')");
+            Assert.Equal(1, DB.ExecuteDataset("SELECT 1 FROM \"RecipeRunHistory\" WHERE \"RecipeRunGuid\" = '" + guid + "'").Tables[0].Rows.Count);
         }
 
         [Fact]

@@ -121,8 +121,10 @@ namespace Triton160.Tests
             client.Call(s => s.Register(id));
             dead.Call(s => { s.Register(Guid.NewGuid()); ((ICommunicationObject)s).Abort(); });
 
+            // A host event with data values, as PM notifies LotStart.
             string tag = Guid.NewGuid().ToString();
-            EV.PostPopDialogMessage(EventLevel.Info, tag, "");
+            EV.Subscribe(new EventItem("Event", tag, tag));
+            EV.Notify(tag, new SerializableDictionary<string, string> { { "LotId", "L1" } });
             Assert.True(registered);
             Assert.True(events.Receives(tag, 5000));
 

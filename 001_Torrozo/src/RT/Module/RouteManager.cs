@@ -14,8 +14,8 @@ namespace Torrozo.RT.Module
     /// The system's start-up and shut-down route. Initialize starts InitRoutine (the PLC entity, or
     /// the simulator's in simulator mode, then the device entity, then PM) and polls it on a job of
     /// its own; once PM runs it is sent Idle, since Init leaves only through that message. A failed
-    /// start posts an alarm and stops what was started. Terminate runs TermRoutine, then stops PM,
-    /// the PLC entity and the device entity.
+    /// start posts an alarm and stops PM and the PLC entity (InitRoutine.Abort). Terminate runs
+    /// TermRoutine, which does nothing yet, then stops PM, the PLC entity and the device entity.
     /// </summary>
     public class RouteManager
     {

@@ -20,7 +20,9 @@ namespace Torrozo.Core.RT.DBCore
         /// </summary>
         public void Initialize(string connectionString, string databaseName, string sqlUpdateFile)
         {
-            NpgsqlConnectionStringBuilder builder = new NpgsqlConnectionStringBuilder(connectionString) { Database = "postgres" };
+            // Commands never join an ambient transaction: under Mono, opening a WCF host or channel
+            // leaves one on the thread, which would keep everything that thread writes uncommitted.
+            NpgsqlConnectionStringBuilder builder = new NpgsqlConnectionStringBuilder(connectionString) { Database = "postgres", Enlist = false };
             using (NpgsqlConnection connection = new NpgsqlConnection(builder.ConnectionString))
             {
                 connection.Open();

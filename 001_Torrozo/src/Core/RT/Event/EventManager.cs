@@ -111,7 +111,9 @@ namespace Torrozo.Core.RT.Event
             if (definition == null)
                 return;
 
-            Post(new EventItem { Id = definition.Id, EventEnum = eventName, Type = EventType.HOST, Level = definition.Level, Source = definition.Source, Description = definition.Description, dvid = dvid });
+            // dvid is copied into a plain dictionary: callers pass subclasses (SerializableDictionary)
+            // that the event service could not send to the UI.
+            Post(new EventItem { Id = definition.Id, EventEnum = eventName, Type = EventType.HOST, Level = definition.Level, Source = definition.Source, Description = definition.Description, dvid = new Dictionary<string, string>(dvid) });
         }
 
         public List<EventItem> GetAlarmEvent()

@@ -278,8 +278,7 @@ namespace Torrozo.Triton160.RT.Routine.Process
         {
             base.Abort();
             // The run is not post-processed, so its record is closed here.
-            if (Singleton<PMEntity>.Instance.CurrentRunningJob != null)
-                Singleton<ProcessRecorder>.Instance.EndRecipeProcess(Singleton<PMEntity>.Instance.CurrentRunningJob.RecipeRunId, Torrozo.Core.Equipment.SusceptorDefine.SusceptorStatus.Aborted);
+            Singleton<ProcessRecorder>.Instance.EndRecipeProcess(Singleton<PMEntity>.Instance.CurrentRunningJob.RecipeRunId, Torrozo.Core.Equipment.SusceptorDefine.SusceptorStatus.Aborted);
             return Torrozo.Core.RT.Routine.Result.DONE;
         }
         #endregion

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Torrozo.Core.RT.DataCenter;
 using Torrozo.Core.RT.Device;
 using Torrozo.Core.RT.Device.Unit;
 using Torrozo.Core.RT.Event;

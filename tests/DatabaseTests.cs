@@ -13,8 +13,10 @@ using Xunit;
 namespace Triton160.Tests
 {
     /// <summary>
-    /// Against the PostgreSQL of scripts/setup.sh, in a database of their own.
+    /// Against the PostgreSQL of scripts/setup.sh, in a database of their own. With the RT stack
+    /// they share PM: its alarms go there.
     /// </summary>
+    [Collection("IO")]
     public partial class DatabaseTests
     {
         static DatabaseTests()
@@ -102,6 +104,11 @@ namespace Triton160.Tests
             Assert.Equal(mine, EV.GetAlarmEvent().Where(e => e.Description.Contains(tag)));
             EV.ClearAlarmEvent();
             Assert.DoesNotContain(EV.GetAlarmEvent(), e => e.Description.Contains(tag));
+            if (IoSimulatorTests.Io.IsValueCreated)
+            {
+                IoSimulatorTests.Until(() => PmTests.State == PMState.Error);
+                PmTests.ToIdle();
+            }
 
             var stored = EV.QueryDBEvent("SELECT * FROM \"EventData\" WHERE \"Description\" LIKE '%" + tag + "%'");
             Assert.Equal(count, stored.Count);

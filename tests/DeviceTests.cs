@@ -72,7 +72,7 @@ namespace Triton160.Tests
         }
 
         [Fact]
-        public void ValveWhoseFeedbackNeverComesPostsAnAlarm()
+        public void ValveWhoseFeedbackNeverComesPostsAnAlarmThatSendsPmToError()
         {
             var io = Io.Value;
             var alarms = new List<EventItem>();
@@ -86,6 +86,7 @@ namespace Triton160.Tests
                 Assert.True(DeviceModel.ValveChamberPurge.TurnValve(true, out reason));
                 IoSimulatorTests.Until(() => { lock (alarms) return alarms.Exists(e => e.Level == EventLevel.Alarm && e.Description.StartsWith("ValveChamberPurge:")); });
                 Assert.False(DeviceModel.ValveChamberPurge.Status);
+                IoSimulatorTests.Until(() => PmTests.State == PMState.Error);
             }
             finally
             {
@@ -94,6 +95,7 @@ namespace Triton160.Tests
                 Singleton<DiForce>.Instance.ForceValues.Remove("DI_Chamber_purge_valve_state_fb");
                 SC.SetItemValue("System_ValveFeedbackAlarmTime", 10);
             }
+            PmTests.ToIdle();
         }
 
         [Fact]

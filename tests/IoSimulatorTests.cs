@@ -12,7 +12,6 @@ using Torrozo.Core.RT.SCCore;
 using Torrozo.Core.RT.Simulator;
 using Torrozo.Core.Util;
 using Torrozo.RT;
-using Torrozo.RT.Module;
 using Torrozo.Triton160.Common;
 using Torrozo.Triton160.RT.Device;
 using Torrozo.Triton160.RT.Module;
@@ -26,8 +25,8 @@ namespace Triton160.Tests
     {
         /// <summary>
         /// The whole RT stack once per process, started as RtApplication does (database, events,
-        /// recipes, settings, IO layer, devices) and then RouteManager: the simulator PLC, the
-        /// device entity and PM, which it sends to Idle.
+        /// recipes, settings, IO layer, devices) and then RTEntity: RouteManager's simulator PLC,
+        /// device entity and PM (sent to Idle), RT's operations and the alarms forwarded to PM.
         /// </summary>
         internal static readonly Lazy<IOGroupManager> Io = new Lazy<IOGroupManager>(() =>
         {
@@ -42,7 +41,7 @@ namespace Triton160.Tests
                 new Dictionary<string, string> { { "local", cfg + "_ioDefineTriton160.xml" } }, cfg + "Interlock.triton160.xml",
                 new Dictionary<string, int[]> { { "local", new[] { 20, 0, 2000, 1000 } } }, typeof(LogicDi).GetFields().Select(f => f.Name).ToList()));
             Singleton<DeviceManager>.Instance.Initialize(cfg + "DeviceModel.Hz.xml", "Triton160");
-            Singleton<RouteManager>.Instance.Initialize();
+            Singleton<RTEntity>.Instance.Initialize();
             Until(() => Singleton<PMEntity>.Instance.IsIdle, 10000);
             Assert.True(Singleton<PLCDummyEntity>.Instance.Running && Singleton<DeviceEntity>.Instance.Running);
             return Singleton<IOGroupManager>.Instance;

@@ -9,7 +9,6 @@ using Torrozo.Core.RT.DBCore;
 using Torrozo.Core.RT.Device;
 using Torrozo.Core.RT.Device.Unit;
 using Torrozo.Core.RT.Event;
-using Torrozo.Core.RT.Fsm;
 using Torrozo.Core.RT.RecipeCenter;
 using Torrozo.Core.RT.SCCore;
 using Torrozo.Core.RT.Simulator;
@@ -39,6 +38,14 @@ namespace Triton160.Tests
 
         public PmTests()
         {
+            ToIdle();
+        }
+
+        /// <summary>
+        /// Brings PM back to Idle from what a test left: a running job or Error.
+        /// </summary>
+        internal static void ToIdle()
+        {
             Assert.NotNull(IoSimulatorTests.Io.Value);
             if (State != PMState.Idle)
                 Array.ForEach(new[] { PMEntity.MSG.Abort, PMEntity.MSG.RciepeAbort, PMEntity.MSG.Reset }, msg => Post(msg));
@@ -58,7 +65,7 @@ namespace Triton160.Tests
             get { return Singleton<PMEntity>.Instance; }
         }
 
-        private static PMState State
+        internal static PMState State
         {
             get { return (PMState)(int)DATA.Poll("PM", "CurrentModuleState"); }
         }
@@ -373,8 +380,8 @@ namespace Triton160.Tests
             string name = SaveRecipe("00:10:00");
             RunRecipe(name, "LOT-D");
             Assert.False(Post(PMEntity.MSG.RunRecipe, name, "", "") || Post(PMEntity.MSG.Abort));
-            // An alarm as RTEntity forwards it.
-            Pm.PostMsg(FSM_MSG.ALARM, 0, "test alarm");
+            // An alarm event, which RTEntity forwards to PM.
+            EV.PostMessage("PM", EventEnum.DefaultAlarm, "test alarm");
             IoSimulatorTests.Until(() => State == PMState.Error);
             Assert.False(Post(PMEntity.MSG.PumpDown) || Post(PMEntity.MSG.SetAutoMode));
             Assert.True(Post(PMEntity.MSG.Reset));
@@ -393,19 +400,10 @@ namespace Triton160.Tests
             IoSimulatorTests.Until(() => State == PMState.PumpDown);
             IoSimulatorTests.Until(() => State == PMState.Idle);
 
-            // Alarms reach PM as RTEntity forwards them.
-            Action<EventItem> onAlarm = e => Pm.PostMsg(e.Level == EventLevel.Alarm ? FSM_MSG.ALARM : FSM_MSG.WARNING, e.Id, e.Description);
-            Singleton<EventManager>.Instance.OnAlarmEvent += onAlarm;
-            try
-            {
-                Assert.True(Post(PMEntity.MSG.LeakCheck, "0", "0", "ChamberOnly", "True", "True", "True", "True", "True"));
-                IoSimulatorTests.Until(() => State == PMState.LeakCheck);
-                IoSimulatorTests.Until(() => State == PMState.Error);
-            }
-            finally
-            {
-                Singleton<EventManager>.Instance.OnAlarmEvent -= onAlarm;
-            }
+            // The routine's alarm reaches PM through RTEntity.
+            Assert.True(Post(PMEntity.MSG.LeakCheck, "0", "0", "ChamberOnly", "True", "True", "True", "True", "True"));
+            IoSimulatorTests.Until(() => State == PMState.LeakCheck);
+            IoSimulatorTests.Until(() => State == PMState.Error);
             Assert.True(Post(PMEntity.MSG.Reset));
             IoSimulatorTests.Until(() => State == PMState.Idle);
         }

@@ -7,6 +7,7 @@ using Torrozo.Core.Account;
 using Torrozo.Core.RT.Event;
 using Torrozo.Core.RT.OperationCenter;
 using Torrozo.Core.Util;
+using Torrozo.RT;
 using Torrozo.Triton160.UI;
 using Torrozo.Triton160.UI.Properties;
 using Torrozo.Triton160.UI.Wcf;
@@ -20,7 +21,7 @@ namespace Triton160.Tests
     /// under Mono, so the fixture does the non-WPF part of Triton160UiSystem.Initialize: the UI
     /// event queue (set into its private field) and WcfClient.Initialize.
     /// </summary>
-    [Collection("WCF")]
+    [Collection("IO")]
     public partial class UiTests : IClassFixture<UiTests.Ui>
     {
         public class Ui : IDisposable
@@ -98,15 +99,24 @@ namespace Triton160.Tests
         public void OverviewSendsGasFlowSetPointsAsDoublesAndRfPowerAfterThePowerWithItsOnTime()
         {
             // RT's GasFlowRoutine casts each argument to double and RfPowerRoutine reads the on
-            // time from args[0]; the power goes first through Rf's device command.
+            // time from args[0]; the power goes first through Rf's device command. RTEntity's
+            // handlers are given back.
             var sent = new List<Tuple<string, object[]>>();
-            foreach (string op in new[] { "GasFlow", "DeviceCmd", "RfPower" })
+            string[] ops = { "GasFlow", "DeviceCmd", "RfPower" };
+            foreach (string op in ops)
                 OP.Subscribe(op, (cmd, args) => { sent.Add(Tuple.Create(cmd, args)); return true; });
-            var vm = new OverviewViewModel { MfcSetPoint1 = "10", MfcSetPoint3 = "2.5", RfPowerSetPoint = "150", RfOnTimeSetPoint = "20" };
-            vm.Rf.ScalePower = 300;
-
-            vm.GasFlowCommand.Execute(null);
-            vm.RfPowerCommand.Execute(null);
+            try
+            {
+                var vm = new OverviewViewModel { MfcSetPoint1 = "10", MfcSetPoint3 = "2.5", RfPowerSetPoint = "150", RfOnTimeSetPoint = "20" };
+                vm.Rf.ScalePower = 300;
+                vm.GasFlowCommand.Execute(null);
+                vm.RfPowerCommand.Execute(null);
+            }
+            finally
+            {
+                foreach (string op in ops)
+                    OP.Subscribe(op, Singleton<RTEntity>.Instance.Invoke);
+            }
 
             Assert.Equal(new[] { "GasFlow", "DeviceCmd", "RfPower" }, sent.Select(s => s.Item1));
             Assert.Equal(new object[] { 10.0, 0.0, 2.5, 0.0, 0.0 }, sent[0].Item2);

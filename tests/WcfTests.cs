@@ -16,9 +16,10 @@ using Xunit;
 namespace Triton160.Tests
 {
     /// <summary>
-    /// The tests that use RT's services of WcfTests.Host (one host for them all).
+    /// The tests that use RT's services of WcfTests.Host (one host for them all) or the RT stack
+    /// of IoSimulatorTests.Io, whose PM the services reach.
     /// </summary>
-    [CollectionDefinition("WCF")]
+    [CollectionDefinition("IO")]
     public class WcfCollection : ICollectionFixture<WcfTests.Host>
     {
     }
@@ -27,7 +28,7 @@ namespace Triton160.Tests
     /// RT's services hosted by WcfServiceManager and called through ServiceClientWrapper, on the
     /// test ports of tests/App.config.
     /// </summary>
-    [Collection("WCF")]
+    [Collection("IO")]
     public class WcfTests
     {
         private static readonly Type[] Services = { typeof(AccountService), typeof(InvokeService), typeof(QueryDataService) };

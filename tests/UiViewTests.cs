@@ -8,6 +8,7 @@ using Torrozo.Core.RT.RecipeCenter;
 using Torrozo.Core.Util;
 using Torrozo.RT;
 using Torrozo.UI.RecipeEditor;
+using Torrozo.Triton160.UI.ViewModel;
 using Triton160.UI.ViewModel;
 using Xunit;
 
@@ -19,20 +20,21 @@ namespace Triton160.Tests
     public partial class UiTests
     {
         /// <summary>
-        /// Against RT's recipe store itself: RT's RecipeService does not build yet (it joins with
-        /// PMEntity); then store becomes the UI's new UiRecipeManager() (LoadRecipe without true).
+        /// Through the UI's recipe store, RT's RecipeService.
         /// </summary>
         [Fact]
         public void TheRecipeEditorEditsAStoreRecipeAndSavesOneRtAccepts()
         {
             const string M = "Triton160";
-            var store = Singleton<RecipeFileManager>.Instance;
-            store.Initialize(new RtRecipeFileContext());
+            var rt = Singleton<RecipeFileManager>.Instance;
+            rt.Initialize(new RtRecipeFileContext());
+            var store = new UiRecipeManager();
             string name = "U" + Guid.NewGuid().ToString("N"), format = store.GetRecipeFormatXml(M);
             var table = new RecipeTable();
             Func<string, IEnumerable<string>> values = c => table.Single(r => r.ControlName == c).Values;
 
-            Assert.Equal("", table.Load(format, store.LoadRecipe(M, "Example", true)));
+            Assert.Contains("Example", store.GetRecipes(M, false));
+            Assert.Equal("", table.Load(format, store.LoadRecipe(M, "Example")));
             table.Single(r => r.ControlName == "Rf.SetPower").Values[1] = "150";
             table.EditSteps("Add");
             table.Undo();
@@ -40,13 +42,14 @@ namespace Triton160.Tests
             table.Redo();
             Assert.True(store.SaveAsRecipe(M, name, table.ToXml()));
 
-            string saved = store.LoadRecipe(M, name, true);
+            string saved = store.LoadRecipe(M, name);
             List<string> reasons;
-            Assert.True(store.CheckRecipe(M, saved, out reasons), string.Join(";", reasons ?? new List<string>()));
+            Assert.True(rt.CheckRecipe(M, saved, out reasons), string.Join(";", reasons ?? new List<string>()));
             Assert.Equal("", table.Load(format, saved));
             Assert.Equal(new[] { "0", "150", "0", "0" }, values("Rf.SetPower"));
             Assert.Equal(new[] { "Loop 2", "Loop End", "" }, values("Loop").Skip(1));
             Assert.True(store.DeleteRecipe(M, name));
+            Assert.DoesNotContain(name, store.GetRecipes(M, true));
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace Triton160.Tests
     [Collection("IO")]
     public class WcfTests
     {
-        private static readonly Type[] Services = { typeof(AccountService), typeof(InvokeService), typeof(QueryDataService) };
+        private static readonly Type[] Services = { typeof(AccountService), typeof(InvokeService), typeof(QueryDataService), typeof(RecipeService) };
 
         public class Host : IDisposable
         {

@@ -38,9 +38,6 @@ namespace Torrozo.Core.RT.DBCore
             }
 
             builder.Database = databaseName;
-            // Under Mono a pooled connection that enlists (Npgsql's default) keeps its statements in
-            // a transaction that is never committed; the program uses no System.Transactions.
-            builder.Enlist = false;
             _connectionString = builder.ConnectionString;
             ExecuteNonQuery(File.ReadAllText(sqlUpdateFile));
         }

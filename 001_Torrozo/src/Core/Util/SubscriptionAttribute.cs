@@ -23,11 +23,8 @@ namespace Torrozo.Core.Util
         public SubscriptionAttribute(string key, FLAG flag, string module)
         {
             Key = string.IsNullOrEmpty(module) ? key : module + "." + key;
-            Flag = flag;
         }
 
         public string Key { get; private set; }
-
-        public FLAG Flag { get; private set; }
     }
 }

@@ -27,11 +27,6 @@ namespace Torrozo.RT.FactoryAutomation
         public bool IsSpoolingEnable { get { return false; } }
 
         /// <summary>
-        /// The equipment the host would command (what a test uses in the host's place).
-        /// </summary>
-        public IHostCallback Equipment { get; private set; }
-
-        /// <summary>
         /// The events and alarms reported so far, by name with their data values.
         /// </summary>
         public List<KeyValuePair<string, Dictionary<string, string>>> Reports
@@ -41,7 +36,6 @@ namespace Torrozo.RT.FactoryAutomation
 
         public void Initialize(IHostCallback equipment, string modelFile)
         {
-            Equipment = equipment;
             FaCommunicationState = "Disabled";
             FaControlState = "EquipmentOffline";
             LOG.Write("FA host stand-in initialized, model " + modelFile);

@@ -5,15 +5,13 @@
 namespace DataAnalysisControl.Core
 {
     /// <summary>
-    /// Holds the data context the host hands to the data-analysis view.
+    /// Takes the data context the host hands to the data-analysis view; the stand-in view draws
+    /// nothing, so nothing reads it.
     /// </summary>
     public static class CONTEXT
     {
-        internal static object Context { get; private set; }
-
         public static void SetContext(object context)
         {
-            Context = context;
         }
     }
 }

@@ -176,11 +176,6 @@ namespace Torrozo.Triton160.UI.Views
                 Done(_vm.CreateFolder(InFolder(Folder, TypedName)));
         }
 
-        private void buttonRefresh_Click(object sender, RoutedEventArgs e)
-        {
-            LoadList();
-        }
-
         private void buttonExport_Click(object sender, RoutedEventArgs e)
         {
             var dlg = new SaveFileDialog() { DefaultExt = ".xls", Filter = "Excel|*.xls", FileName = _vm.CurrentRecipeName.Replace('\\', '_') };

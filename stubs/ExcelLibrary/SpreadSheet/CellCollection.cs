@@ -8,7 +8,7 @@ using System.Collections.Generic;
 namespace ExcelLibrary.SpreadSheet
 {
     /// <summary>
-    /// The cells of one sheet by zero-based row and column; a cell never set reads as null.
+    /// The cells of one sheet, set by zero-based row and column.
     /// </summary>
     public class CellCollection
     {
@@ -16,11 +16,6 @@ namespace ExcelLibrary.SpreadSheet
 
         public Cell this[int row, int col]
         {
-            get
-            {
-                Cell cell;
-                return _cells.TryGetValue(Tuple.Create(row, col), out cell) ? cell : null;
-            }
             set { _cells[Tuple.Create(row, col)] = value; }
         }
 

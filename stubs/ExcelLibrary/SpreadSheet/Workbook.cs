@@ -25,9 +25,9 @@ namespace ExcelLibrary.SpreadSheet
         }
 
         /// <summary>
-        /// Writes every sheet's cells to an .xls file at path: strings as text, numbers as numbers,
-        /// DateTime as a date-formatted number, anything else as its text; a null value leaves the
-        /// cell empty.
+        /// Writes every sheet's cells to an .xls file at path: DateTime as a date-formatted number,
+        /// float (the logged values) as a number, anything else as its text; a null value leaves
+        /// the cell empty.
         /// </summary>
         public void Save(string path)
         {
@@ -51,7 +51,7 @@ namespace ExcelLibrary.SpreadSheet
                         cell.SetCellValue((DateTime)value);
                         cell.CellStyle = dateStyle;
                     }
-                    else if (IsNumber(value))
+                    else if (value is float)
                     {
                         cell.SetCellValue(Convert.ToDouble(value));
                     }
@@ -65,29 +65,6 @@ namespace ExcelLibrary.SpreadSheet
             using (var stream = new FileStream(path, FileMode.Create, FileAccess.Write))
             {
                 book.Write(stream);
-            }
-        }
-
-        private static bool IsNumber(object value)
-        {
-            if (value is Enum)
-                return false;
-            switch (Type.GetTypeCode(value.GetType()))
-            {
-                case TypeCode.SByte:
-                case TypeCode.Byte:
-                case TypeCode.Int16:
-                case TypeCode.UInt16:
-                case TypeCode.Int32:
-                case TypeCode.UInt32:
-                case TypeCode.Int64:
-                case TypeCode.UInt64:
-                case TypeCode.Single:
-                case TypeCode.Double:
-                case TypeCode.Decimal:
-                    return true;
-                default:
-                    return false;
             }
         }
     }

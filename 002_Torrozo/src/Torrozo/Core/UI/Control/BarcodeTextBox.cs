@@ -13,7 +13,6 @@ namespace Torrozo.Core.UI.Control
         public string BarcodeText
         {
             get { return Text; }
-            set { Text = value; }
         }
     }
 }

@@ -145,7 +145,7 @@ namespace Torrozo.Core.UI.Control
         }
 
         /// <summary>
-        /// The lowest and highest value of the lines (0..1 when there are none, widened when
+        /// The lowest and highest value of the lines (null when there are none, widened when
         /// they are equal).
         /// </summary>
         private Tuple<double, double> Range(IEnumerable<ProcessChartSeries> series)

@@ -1,6 +1,6 @@
 using System;
-using System.Linq;
-using System.Reflection;
+using System.IO;
+using System.Net.Sockets;
 using Torrozo.Core.RT.DataCenter;
 using Torrozo.Core.RT.RecipeCenter;
 using Torrozo.Core.RT.SCCore;
@@ -18,11 +18,11 @@ namespace Triton160.Tests
     public class FaTests
     {
         [Fact]
-        public void TheHostSeesTheStatesAndTheLotEventsAndItsCommandsReachPm()
+        public void TheHostSeesTheStatesAndTheLotEventsAndItsCommandsReachPmOverTheCommandPort()
         {
             IoSimulatorTests.Io.Value.ToString();
             PmTests.ToIdle();
-            string name = "FaTest" + Guid.NewGuid().ToString("N").Substring(0, 8), lot = "LOT-" + name, reason;
+            string name = "FaTest" + Guid.NewGuid().ToString("N").Substring(0, 8), lot = "LOT-" + name;
             var store = Singleton<RecipeFileManager>.Instance;
             // A base pressure of 1 Pa keeps the run pumping in PreProcess.
             Assert.True(store.SaveRecipe("Triton160", name, "<TableRecipeData BasePressure=\"1\" PumpDownLimit=\"20\" PurgeActive=\"false\">"
@@ -32,17 +32,25 @@ namespace Triton160.Tests
             try
             {
                 fa.Initialize();
-                var host = (FaHostStandIn)typeof(FaManager).GetField("_host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fa);
                 Assert.Equal("OnlineLocal", DATA.Poll("System.ControlStatus"));
                 Assert.Equal("EnabledCommunicating", DATA.Poll("System.CommunicationStatus"));
 
-                Assert.False(fa.Pause(out reason));
-                Assert.NotEmpty(reason);
-                Assert.True(fa.RunRecipe(lot, name, out reason));
-                IoSimulatorTests.Until(() => PmTests.State == PMState.PreProcess);
-                IoSimulatorTests.Until(() => host.Reports.Any(r => r.Key == "LotStart" && r.Value["LotId"] == lot && r.Value["RecipeId"] == name));
-                Assert.True(fa.Abort(out reason));
-                IoSimulatorTests.Until(() => PmTests.State == PMState.Idle);
+                // The host's commands, one line each, as a host sends them to the stand-in.
+                using (var host = new TcpClient("127.0.0.1", FaHostStandIn.CommandPort))
+                {
+                    var reader = new StreamReader(host.GetStream());
+                    var writer = new StreamWriter(host.GetStream()) { AutoFlush = true };
+                    Func<string, string> send = line => { writer.WriteLine(line); return reader.ReadLine(); };
+                    Assert.NotEqual("OK", send("Pause"));
+                    Assert.Equal("OK", send("Remote"));
+                    Assert.Equal("OnlineRemote", DATA.Poll("System.ControlStatus"));
+                    Assert.Equal("OK", send("RunRecipe " + lot + " " + name));
+                    IoSimulatorTests.Until(() => PmTests.State == PMState.PreProcess);
+                    string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", DateTime.Now.ToString("yyyyMMdd") + ".log");
+                    IoSimulatorTests.Until(() => ReadLog(log).Contains("FA host event LotStart LotId=" + lot + ", RecipeId=" + name));
+                    Assert.Equal("OK", send("Abort"));
+                    IoSimulatorTests.Until(() => PmTests.State == PMState.Idle);
+                }
             }
             finally
             {
@@ -50,6 +58,12 @@ namespace Triton160.Tests
                 SC.SetItemValue("System_EnableFa", false);
                 store.DeleteRecipe("Triton160", name);
             }
+        }
+
+        private static string ReadLog(string path)
+        {
+            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd();
         }
     }
 }

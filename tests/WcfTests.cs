@@ -93,10 +93,12 @@ namespace Triton160.Tests
         {
             DATA.Subscribe("WcfTest", "Recipes", () => new List<string> { "r1" });
             DATA.Subscribe("WcfTest", "Event", () => new EventItem { EventEnum = "E1" });
+            DATA.Subscribe("WcfTest", "Alarm", () => new List<EventItem> { new EventItem { EventEnum = "A1" } });
             var client = new Client<IQueryDataService>("Client_IQueryDataService");
             Dictionary<string, object> data = null;
-            object language = null, recipes = null;
-            client.Call(s => data = s.PollData(new[] { "WcfTest.Recipes", "WcfTest.Event" }));
+            object language = null, recipes = null, alarms = null;
+            client.Call(s => data = s.PollData(new[] { "WcfTest.Recipes", "WcfTest.Event", "WcfTest.Alarm" }));
+            client.Call(s => alarms = s.GetData("WcfTest.Alarm"));
             client.Call(s => language = s.GetConfig("System_Language"));
             client.Call(s => recipes = s.GetData("WcfTest.Recipes"));
 
@@ -104,6 +106,8 @@ namespace Triton160.Tests
             Assert.Equal(new[] { "r1" }, (IEnumerable<string>)data["WcfTest.Recipes"]);
             Assert.Equal(new[] { "r1" }, Assert.IsType<List<string>>(recipes));
             Assert.Equal("E1", ((EventItem)data["WcfTest.Event"]).EventEnum);
+            Assert.Equal("A1", Assert.Single((IEnumerable<EventItem>)data["WcfTest.Alarm"]).EventEnum);
+            Assert.Equal("A1", Assert.Single(Assert.IsType<List<EventItem>>(alarms)).EventEnum);
             Assert.Equal(SC.GetItemValue("System_Language"), language);
         }
 

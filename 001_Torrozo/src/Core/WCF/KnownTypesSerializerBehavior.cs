@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.ServiceModel.Description;
 using System.Xml;
+using Torrozo.Core.RT.Event;
 
 namespace Torrozo.Core.WCF
 {
@@ -12,7 +13,7 @@ namespace Torrozo.Core.WCF
     /// object[] or Dictionary&lt;string, object&gt; fails to (de)serialize. This serializer
     /// behaviour hands the known types to the DataContractSerializer itself: the operation's own,
     /// every [DataContract] type of this assembly, and the collections the services return as
-    /// object (List&lt;string&gt; through StringListResolver). An object[] parameter is
+    /// object (List&lt;string&gt; through StringListResolver, the alarm list PM.Alarm). An object[] parameter is
     /// serialized as object: Mono fails to write a string[] passed as params object[] (the UI's
     /// leak-check arguments) under the declared type object[], but writes it as object.
     /// </summary>
@@ -21,7 +22,7 @@ namespace Torrozo.Core.WCF
         private static readonly Lazy<Type[]> _sharedTypes = new Lazy<Type[]>(() =>
             typeof(KnownTypesSerializerBehavior).Assembly.GetTypes()
                 .Where(t => !t.IsGenericTypeDefinition && t.IsDefined(typeof(DataContractAttribute), false))
-                .Concat(new[] { typeof(string[]), typeof(int[]), typeof(object[]), typeof(Dictionary<string, object>) })
+                .Concat(new[] { typeof(string[]), typeof(int[]), typeof(object[]), typeof(Dictionary<string, object>), typeof(List<EventItem>) })
                 .ToArray());
 
         private KnownTypesSerializerBehavior(OperationDescription operation)

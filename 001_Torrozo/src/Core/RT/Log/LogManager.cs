@@ -22,8 +22,15 @@ namespace Torrozo.Core.RT.Log
         {
             lock (_lock)
             {
-                if (_writer != null)
-                    _writer.Dispose();
+                try
+                {
+                    if (_writer != null)
+                        _writer.Dispose();
+                }
+                catch (ObjectDisposedException)
+                {
+                    // At process exit the file may have been closed by its finalizer already.
+                }
                 _writer = null;
             }
         }
@@ -46,7 +53,7 @@ namespace Torrozo.Core.RT.Log
                     }
                     _writer.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}", now, level, message);
                 }
-                catch (IOException)
+                catch (Exception e) when (e is IOException || e is ObjectDisposedException)
                 {
                     // A log that cannot be written must not stop the caller.
                 }

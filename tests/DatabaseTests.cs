@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Transactions;
 using Torrozo.Common.Util;
@@ -67,8 +68,8 @@ namespace Triton160.Tests
         {
             string guid = Guid.NewGuid().ToString();
             using (new TransactionScope())
-                DB.Insert("INSERT INTO \"RecipeRunHistory\" (\"RecipeRunGuid\") VALUES ('" + guid + "')");
-            Assert.Equal(1, DB.ExecuteDataset("SELECT 1 FROM \"RecipeRunHistory\" WHERE \"RecipeRunGuid\" = '" + guid + "'").Tables[0].Rows.Count);
+                Singleton<DatabaseManager>.Instance.ExecuteNonQuery("INSERT INTO \"RecipeRunHistory\" (\"RecipeRunGuid\") VALUES (@p0)", guid);
+            Assert.Equal(1, DB.ExecuteDataset("SELECT 1 FROM \"RecipeRunHistory\" WHERE \"RecipeRunGuid\" = @p0", guid).Tables[0].Rows.Count);
         }
 
         [Fact]
@@ -110,11 +111,11 @@ namespace Triton160.Tests
                 PmTests.ToIdle();
             }
 
-            var stored = EV.QueryDBEvent("SELECT * FROM \"EventData\" WHERE \"Description\" LIKE '%" + tag + "%'");
+            var stored = DB.ExecuteDataset("SELECT * FROM \"EventData\" WHERE \"Description\" LIKE @p0", "%" + tag + "%").Tables[0].Rows.Cast<DataRow>().ToList();
             Assert.Equal(count, stored.Count);
-            var alarm = stored.Single(e => e.EventEnum == "DefaultAlarm");
-            Assert.Equal(new object[] { (int)EventEnum.DefaultAlarm, EventLevel.Alarm, EventType.Log, "PM" }, new object[] { alarm.Id, alarm.Level, alarm.Type, alarm.Source });
-            Assert.Equal(1000, stored.Single(e => e.Source == "System").Id);
+            var alarm = stored.Single(e => e["EventEnum"] as string == "DefaultAlarm");
+            Assert.Equal(new object[] { (int)EventEnum.DefaultAlarm, "Alarm", "Log", "PM" }, new object[] { alarm["Id"], alarm["Level"], alarm["Type"], alarm["Source"] });
+            Assert.Equal(1000, stored.Single(e => e["Source"] as string == "System")["Id"]);
         }
     }
 }

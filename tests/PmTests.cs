@@ -278,7 +278,7 @@ namespace Triton160.Tests
 
         private static List<string> Records(Guid run)
         {
-            DataSet ds = DB.ExecuteDataset("SELECT \"ItemType\" FROM \"SusceptorData\" WHERE \"SusceptorId\" = '" + run + "'");
+            DataSet ds = DB.ExecuteDataset("SELECT \"ItemType\" FROM \"SusceptorData\" WHERE \"SusceptorId\" = @p0", run.ToString());
             return ds.Tables[0].Rows.Cast<DataRow>().Select(r => (string)r[0]).ToList();
         }
 

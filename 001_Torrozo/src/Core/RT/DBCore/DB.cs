@@ -27,11 +27,11 @@ namespace Torrozo.Core.RT.DBCore
         }
 
         /// <summary>
-        /// Runs a query; errors reach the caller.
+        /// Runs a query, whose placeholders @p0, @p1, … take values in order; errors reach the caller.
         /// </summary>
-        public static DataSet ExecuteDataset(string sql)
+        public static DataSet ExecuteDataset(string sql, params object[] values)
         {
-            return Singleton<DatabaseManager>.Instance.ExecuteDataset(sql);
+            return Singleton<DatabaseManager>.Instance.ExecuteDataset(sql, values);
         }
     }
 }

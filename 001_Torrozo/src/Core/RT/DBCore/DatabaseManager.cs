@@ -64,13 +64,16 @@ namespace Torrozo.Core.RT.DBCore
         }
 
         /// <summary>
-        /// The rows of sql in Tables[0] (one table per statement). Errors are thrown.
+        /// The rows of sql in Tables[0] (one table per statement); placeholders as in
+        /// ExecuteNonQuery. Errors are thrown.
         /// </summary>
-        public DataSet ExecuteDataset(string sql)
+        public DataSet ExecuteDataset(string sql, params object[] values)
         {
             using (NpgsqlConnection connection = new NpgsqlConnection(_connectionString))
             using (NpgsqlDataAdapter adapter = new NpgsqlDataAdapter(sql, connection))
             {
+                for (int i = 0; i < values.Length; i++)
+                    adapter.SelectCommand.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
                 DataSet ds = new DataSet();
                 adapter.Fill(ds);
                 return ds;

@@ -59,7 +59,7 @@ namespace Triton160.Tests
             List<string> reasons;
             Assert.True(_store.CheckRecipe(M, _store.LoadRecipe(M, "Example", false), out reasons));
             Assert.Empty(reasons);
-            // A comment in a step is skipped (G-10); a child element's attributes count.
+            // A comment in a step is skipped; a child element's attributes count.
             Assert.True(_store.CheckRecipe(M, "<TableRecipeData><Step Name='a' Time='00:00:01' Loop='' EndBy=''><!-- c --><Rf Rf.SetPower='0' /></Step></TableRecipeData>", out reasons));
             Assert.False(_store.CheckRecipe(M, "<TableRecipeData><Step Name='a' Time='00:00:01' Loop='' EndBy='' /></TableRecipeData>", out reasons));
             Assert.Single(reasons);

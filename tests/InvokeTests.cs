@@ -46,7 +46,7 @@ namespace Triton160.Tests
         public void RunRecipeRunsOnPmAndTheQueryServiceReadsTheRunAndItsSamples()
         {
             string name = "InvokeTest" + Guid.NewGuid().ToString("N").Substring(0, 8), lot = "LOT-" + name;
-            const string key = "System.IoPressureMeter.PressureMeterChamber.Value";
+            const string key = "System.IoPressureMeter.PressureMeterChamber.Value", valve = "System.IoValve.ValveChamberPumping.Status";
             var store = Singleton<RecipeFileManager>.Instance;
             // A base pressure of 1 Pa keeps the run pumping in PreProcess.
             Assert.True(store.SaveRecipe("Triton160", name, "<TableRecipeData BasePressure=\"1\" PumpDownLimit=\"20\" PurgeActive=\"false\">"
@@ -60,6 +60,8 @@ namespace Triton160.Tests
                 IoSimulatorTests.Until(() => PmTests.State == PMState.PreProcess);
                 string run = _query.GetHistoryDataLogList(from, DateTime.Now, name, lot).Single().RecipeRunGuid;
                 IoSimulatorTests.Until(() => _query.GetHistoryData(new[] { key }, run).Any(x => x.value > 0));
+                // An open valve is sampled as 1.
+                IoSimulatorTests.Until(() => _query.GetHistoryData(new[] { valve }, run).Any(x => x.value == 1));
                 _invoke.DoOperation("Abort");
                 IoSimulatorTests.Until(() => PmTests.State == PMState.Idle);
             }
@@ -94,13 +96,23 @@ namespace Triton160.Tests
         }
 
         [Fact]
-        public void LeakCheckResultDeleteRemovesTheResultTheQueryServiceLists()
+        public void LeakCheckResultDeleteRemovesTheResultTheQueryServiceListsFromTheFile()
         {
             int start = new Random().Next(1000000);
-            Singleton<LeakCheckResultManager>.Instance.AddLeakCheck(DateTime.Now, 1, start, 2, 0.1, "Finished", "ChamberOnly");
+            var date = new DateTime(2001, 2, 3, 4, 5, 6, 789);
+            Singleton<LeakCheckResultManager>.Instance.AddLeakCheck(date, 10, start, 250, 0.0123456, "Succeed", "ChamberOnly");
             var item = _query.GetHistoryLeakCheck().Single(x => x.StartPressure == start);
+            // The file, as RT reads it when it starts.
+            var reloaded = new LeakCheckResultManager();
+            reloaded.Initialize();
+            var stored = reloaded.GetHistoryLeakCheck().Single(x => x.Id == item.Id);
+            Assert.Equal(new object[] { date, 10, 250, 0.01235, "Succeed", "ChamberOnly" },
+                new object[] { stored.Date, stored.LeakCheckTime, stored.StopPressure, stored.LeakRate, stored.LeakCheckStatus, stored.LeakCheckMode });
+
             _invoke.DoOperation("LeakCheckResultDelete", item.Id);
             Assert.DoesNotContain(_query.GetHistoryLeakCheck(), x => x.StartPressure == start);
+            reloaded.Initialize();
+            Assert.DoesNotContain(reloaded.GetHistoryLeakCheck(), x => x.Id == item.Id);
         }
     }
 }

@@ -245,13 +245,13 @@ namespace Triton160.Tests
             results.Delete(item.Id);
         }
 
-        private string SaveRecipe(string step2, double basePressure = 0)
+        private string SaveRecipe(string step2)
         {
             string name = _recipe = "PmTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
             string step = "<Step Name=\"{0}\" Time=\"{1}\" Loop=\"\" EndBy=\"EndByStepTime\" Rf.SetPower=\"0\" MfcGas1.Ramp=\"20\" />";
             Assert.True(Singleton<RecipeFileManager>.Instance.SaveRecipe(M, name, string.Format(
                 "<TableRecipeData BasePressure=\"{0}\" PumpDownLimit=\"20\" PurgeActive=\"false\">{1}{2}</TableRecipeData>",
-                basePressure > 0 ? basePressure : Math.Max(Pressure - 2000, 300), string.Format(step, "one", "00:00:02"), string.Format(step, "two", step2))));
+                Math.Max(Pressure - 2000, 300), string.Format(step, "one", "00:00:02"), string.Format(step, "two", step2))));
             Sc("System_VentTime", 0.0);
             return name;
         }
@@ -325,17 +325,6 @@ namespace Triton160.Tests
             Guid run = Pm.CurrentRunningJob.RecipeRunId;
             Assert.Equal("Aborted", Log(name, "LOT-B").RecipeResult);
             Assert.Equal(new[] { "ProcessAborted", "ProcessAborted" }, Records(run).Where(t => t.StartsWith("ProcessA") || t == "ProcessFinished"));
-        }
-
-        [Fact]
-        public void AbortDuringPreProcessReturnsToIdleAndLogsTheRunAsAborted()
-        {
-            string name = SaveRecipe("00:00:01", 1);
-            Assert.True(Post(PMEntity.MSG.RunRecipe, name, Singleton<RecipeFileManager>.Instance.LoadRecipe(M, name, true), "LOT-E"));
-            IoSimulatorTests.Until(() => State == PMState.PreProcess);
-            Assert.True(Post(PMEntity.MSG.Abort));
-            IoSimulatorTests.Until(() => State == PMState.Idle);
-            Assert.Equal("Aborted", Log(name, "LOT-E").RecipeResult);
         }
 
         [Fact]

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using Torrozo.Core.RT.ConfigCenter;
 using Torrozo.Core.RT.DataCenter;
 using Torrozo.Core.RT.OperationCenter;
 using Torrozo.Core.RT.SCCore;
 using Torrozo.Core.Util;
-using Torrozo.Triton160.RT.Module;
 using Xunit;
 
 namespace Triton160.Tests
@@ -42,41 +40,10 @@ namespace Triton160.Tests
         }
 
         [Fact]
-        public void OperationsAndLiveValuesAreFoundByName()
+        public void AnUnknownOperationIsRefusedAndAnUnknownLiveValueIsNull()
         {
-            object[] got = null;
-            OP.Subscribe("TestOperation", (cmd, args) => { got = args; return cmd == "TestOperation"; });
-            Assert.True(OP.DoOperation("TestOperation", "a", 1));
-            Assert.Equal(new object[] { "a", 1 }, got);
             Assert.False(OP.DoOperation("NoSuchOperation"));
-
-            int polls = 0;
-            DATA.Subscribe("TestModule", "Count", () => ++polls);
-            var values = DATA.PollData(new[] { "TestModule.Count", "TestModule.None" });
-            Assert.Equal(1, values["TestModule.Count"]);
-            Assert.Null(values["TestModule.None"]);
-            Assert.Equal(2, DATA.Poll("TestModule", "Count"));
-        }
-
-        [Fact]
-        public void LeakCheckResultsAreAddedListedAndDeletedThroughTheFile()
-        {
-            var results = Singleton<LeakCheckResultManager>.Instance;
-            results.Initialize();
-            int start = new Random().Next(1000000);
-            var date = new DateTime(2001, 2, 3, 4, 5, 6, 789);
-            results.AddLeakCheck(date, 10, start, 250, 0.0123456, "Succeed", "ChamberOnly");
-
-            var reloaded = new LeakCheckResultManager();
-            reloaded.Initialize();
-            var item = reloaded.GetHistoryLeakCheck().Single(x => x.StartPressure == start);
-            Assert.Equal(new object[] { date, 10, 250, 0.01235, "Succeed", "ChamberOnly" },
-                new object[] { item.Date, item.LeakCheckTime, item.StopPressure, item.LeakRate, item.LeakCheckStatus, item.LeakCheckMode });
-
-            results.Delete(item.Id);
-            reloaded = new LeakCheckResultManager();
-            reloaded.Initialize();
-            Assert.DoesNotContain(reloaded.GetHistoryLeakCheck(), x => x.Id == item.Id);
+            Assert.Null(DATA.Poll("TestModule.None"));
         }
     }
 }

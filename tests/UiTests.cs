@@ -77,6 +77,8 @@ namespace Triton160.Tests
 
             Singleton<WcfClient>.Instance.InvokeService_DoOperation("UiTestOperation", 5, "abc");
             Assert.Equal(new object[] { 5, "abc" }, got);
+            Singleton<WcfClient>.Instance.InvokeService_DoOperation("UiTestOperation");
+            Assert.Empty(got);
 
             string tag = Guid.NewGuid().ToString();
             EV.PostPopDialogMessage(EventLevel.Info, tag, "");
@@ -88,11 +90,15 @@ namespace Triton160.Tests
         {
             var account = Singleton<WcfClient>.Instance.Account;
             Assert.Null(account.Login("admin", "wrong").AccountInfo);
-            new LoginViewModel().SetLoginResult(account.Login("admin", "admin"));
+            LoginResult ok = account.Login("admin", "admin");
+            new LoginViewModel().SetLoginResult(ok);
             Assert.Equal("admin", ((Account)Globals.Session["CurrentUser"]).AccountId);
-            Assert.Equal("Administrator", account.GetAccountInfo("admin").AccountInfo.Role);
+            LoginResult info = account.GetAccountInfo("admin");
+            Assert.NotNull(ok.SessionId);
+            Assert.Equal(new[] { "Administrator", ok.SessionId }, new[] { info.AccountInfo.Role, info.SessionId });
             account.Logout("admin");
-            Assert.Null(account.GetAccountInfo("admin").SessionId);
+            info = account.GetAccountInfo("admin");
+            Assert.Equal(new[] { "Administrator", null }, new[] { info.AccountInfo.Role, info.SessionId });
         }
 
         [Fact]

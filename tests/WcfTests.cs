@@ -5,7 +5,6 @@ using System.ServiceModel;
 using Torrozo.Core.Account;
 using Torrozo.Core.RT.DataCenter;
 using Torrozo.Core.RT.Event;
-using Torrozo.Core.RT.OperationCenter;
 using Torrozo.Core.RT.SCCore;
 using Torrozo.Core.Util;
 using Torrozo.Core.WCF;
@@ -71,24 +70,6 @@ namespace Triton160.Tests
         }
 
         [Fact]
-        public void LoginChecksThePasswordAndKeepsTheSessionUntilLogout()
-        {
-            var client = new Client<IAccountService>("Client_IAccountService");
-            LoginResult wrong = null, ok = null, info = null, after = null;
-            client.Call(s => wrong = s.Login("admin", "x"));
-            client.Call(s => ok = s.Login("admin", "admin"));
-            client.Call(s => info = s.GetAccountInfo("admin"));
-            client.Call(s => { s.Logout("admin"); after = s.GetAccountInfo("admin"); });
-
-            Assert.Null(wrong.AccountInfo);
-            Assert.Equal(new[] { "admin", "Administrator" }, new[] { ok.AccountInfo.AccountId, ok.AccountInfo.Role });
-            Assert.Equal(ok.SessionId, info.SessionId);
-            Assert.NotNull(ok.SessionId);
-            Assert.Equal("Administrator", after.AccountInfo.Role);
-            Assert.Null(after.SessionId);
-        }
-
-        [Fact]
         public void QueriesCarryListsAndDataContractsInsideObjectResults()
         {
             DATA.Subscribe("WcfTest", "Recipes", () => new List<string> { "r1" });
@@ -105,18 +86,6 @@ namespace Triton160.Tests
             Assert.Equal(new[] { "r1" }, Assert.IsType<List<string>>(recipes));
             Assert.Equal("E1", ((EventItem)data["WcfTest.Event"]).EventEnum);
             Assert.Equal(SC.GetItemValue("System_Language"), language);
-        }
-
-        [Fact]
-        public void DoOperationRunsTheSubscribedOperationWithTheCallersArguments()
-        {
-            object[] got = null;
-            OP.Subscribe("WcfTestOperation", (cmd, args) => { got = args; return true; });
-            var client = new Client<IInvokeService>("Client_IInvokeService");
-            client.Call(s => s.DoOperation("WcfTestOperation", new[] { "10", "True" }));
-            Assert.Equal(new object[] { "10", "True" }, got);
-            client.Call(s => s.DoOperation("WcfTestOperation"));
-            Assert.Empty(got);
         }
 
         [Fact]

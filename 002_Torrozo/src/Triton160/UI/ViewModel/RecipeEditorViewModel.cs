@@ -56,10 +56,10 @@ namespace Triton160.UI.ViewModel
             this._chamberId = chamberId;
             RecipeRows = _table;
             RecipeHead = _table.Head;
-            OpenLocalRecipeCommand = new DelegateCommand<string>(name => Errors = _table.Load(RecipeFormat, LoadRecipe(CurrentRecipeName = name)));
+            OpenLocalRecipeCommand = new DelegateCommand<string>(OpenLocalRecipe);
             RightClickCommand = new DelegateCommand<string>(_table.EditSteps);
             RecipeHelpDocCommand = new DelegateCommand<object>(o => MessageBox.Show(_table.HelpText));
-            SaveRecipeCommand = new DelegateCommand<object>(o => { if (!SaveRecipe(CurrentRecipeName, _table.ToXml())) MessageBox.Show(Application.Current.TryFindResource("RecipeEditorView_Failed") as string); }, o => CurrentRecipeName != "");
+            SaveRecipeCommand = new DelegateCommand<object>(SaveCurrentRecipe, o => CurrentRecipeName != "");
             UndoCommand = new DelegateCommand<object>(o => _table.Undo(), o => _table.CanUndo);
             RedoCommand = new DelegateCommand<object>(o => _table.Redo(), o => _table.CanRedo);
             ExpandGroupCommand = new DelegateCommand<object>(o => _table.ExpandGroups(true));
@@ -67,11 +67,32 @@ namespace Triton160.UI.ViewModel
             ToggleHideSameCommand = new DelegateCommand<object>(o => _table.ToggleHideSame());
             RecipeExport2ExcelCommand = new DelegateCommand<string>(_table.Export);
             ShowDetailedErrInfoCommand = new DelegateCommand<object>(o => MessageBox.Show(Errors));
-            EditRecipeInfoCommand = new DelegateCommand<object>(o => { RecipeInfoTextVisibility = RecipeInfoTextVisibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible; InvokePropertyChanged("RecipeInfoTextVisibility"); });
+            EditRecipeInfoCommand = new DelegateCommand<object>(EditRecipeInfo);
             _config.SetKeys(new List<string>()
             {
                 "BarcodeConfig_EnableBarcode",
             });
+        }
+
+        private void OpenLocalRecipe(string name)
+        {
+            CurrentRecipeName = name;
+            Errors = _table.Load(RecipeFormat, LoadRecipe(name));
+        }
+
+        private void SaveCurrentRecipe(object param)
+        {
+            if (!SaveRecipe(CurrentRecipeName, _table.ToXml()))
+                MessageBox.Show(Application.Current.TryFindResource("RecipeEditorView_Failed") as string);
+        }
+
+        /// <summary>
+        /// Shows or hides the recipe info text.
+        /// </summary>
+        private void EditRecipeInfo(object param)
+        {
+            RecipeInfoTextVisibility = RecipeInfoTextVisibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
+            InvokePropertyChanged("RecipeInfoTextVisibility");
         }
 
         public string RecipeTemplate

@@ -1,13 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using Torrozo.Core.RT.DataCollection;
 using Torrozo.Core.RT.DBCore;
 using Torrozo.Core.RT.Event;
+using Torrozo.Core.RT.Job;
 using Torrozo.Core.RT.RecipeCenter;
 using Torrozo.Core.Util;
 using Torrozo.RT;
+using Torrozo.Triton160.Common;
+using Torrozo.Triton160.RT.DataCenter;
+using Torrozo.Triton160.RT.Routine.Process;
 using Torrozo.UI.RecipeEditor;
+using Torrozo.Triton160.UI.Config;
 using Torrozo.Triton160.UI.ViewModel;
 using Triton160.UI.ViewModel;
 using Xunit;
@@ -15,7 +22,8 @@ using Xunit;
 namespace Triton160.Tests
 {
     /// <summary>
-    /// The recipe editor and the event history of the UI against RT's services and database.
+    /// The recipe editor, the event history and the data analysis of the UI against RT's services
+    /// and database.
     /// </summary>
     public partial class UiTests
     {
@@ -65,6 +73,35 @@ namespace Triton160.Tests
             var events = new JetEventViewModel() { BeginDate = day, EndDate = day };
             events.UpdateEvents();
             Assert.Equal(new[] { "04 23", "04 09" }, events.Events.Select(e => e.Description));
+        }
+
+        /// <summary>
+        /// A run written by RT's recorder as a recipe starts, sampled by its collector from the
+        /// simulator.
+        /// </summary>
+        [Fact]
+        public void TheDataAnalysisContextGivesTheRunsOfARangeAndTheSampledValuesOfOne()
+        {
+            Assert.NotNull(IoSimulatorTests.Io.Value);
+            var job = new JobInfo { RecipeBaseName = "Example", LotId = "LOT-" + Guid.NewGuid().ToString("N"), ProcessStartTime = DateTime.Now };
+            Singleton<ProcessRecorder>.Instance.BeginNewProcess(job);
+            // The keys are the data elements of the UI's config, which its start reads.
+            Singleton<SystemConfigManager>.Instance.Initialize();
+            var context = new JetDataAnalysisContext();
+            var run = context.GetRuns(job.ProcessStartTime.AddSeconds(-1), DateTime.Now).Cast<DataLogItem>().Single(x => x.RecipeRunGuid == job.RecipeRunId.ToString());
+            var collector = new DataCollectionManager();
+            collector.Initialize(new RtDataCollectionCallback());
+            DataTable data = null;
+            try
+            {
+                IoSimulatorTests.Until(() => (data = context.GetData(run)).Rows.Count > 0);
+            }
+            finally
+            {
+                collector.Terminate();
+            }
+            Assert.Equal(new[] { "Example", job.LotId }, new[] { run.RecipeName, run.LotName });
+            Assert.True((float)data.Rows[0]["System.IoPressureMeter.PressureMeterChamber.Value"] > 0);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Torrozo.Common.Util;
+using Torrozo.Core.RT.DataCenter;
 using Torrozo.Core.RT.Event;
 using Torrozo.Core.RT.IOCore;
 using Torrozo.Core.RT.RecipeCenter;
@@ -99,6 +100,26 @@ namespace Triton160.Tests
             Until(() => io.GetDI("DI_Chamber_door_sw"));
             Assert.True(io.SetDO("DO_RF_on_off", true, out reason));
             Assert.True(io.SetDO("DO_RF_on_off", false, out reason));
+        }
+
+        [Fact]
+        public void RtPublishesEachIoValueUnderItsName()
+        {
+            var io = Io.Value;
+            string reason;
+            string[] keys = { "DI_Chamber_door_sw", "DO_Pumping_valve_", "AI_Chamber_real_pressure_fb_" };
+            Singleton<AiForce>.Instance.ForceValues[keys[2]] = 12345;
+            try
+            {
+                Assert.True(io.SetDO(keys[1], true, out reason));
+                Until(() => (float)DATA.Poll(keys[2]) == 12345);
+                Assert.Equal(new object[] { true, true, 12345f }, DATA.PollData(keys).Values);
+            }
+            finally
+            {
+                Singleton<AiForce>.Instance.ForceValues.Remove(keys[2]);
+                io.SetDO(keys[1], false, out reason);
+            }
         }
     }
 }

@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using Torrozo.Core.RT.DataCenter;
 using Torrozo.Core.RT.Log;
 
 namespace Torrozo.Core.RT.IOCore
 {
     /// <summary>
     /// The IO layer: the IO groups of the IO definition files, their values by IO name (names are
-    /// unique over the groups), and the interlock that may refuse to switch a DO.
+    /// unique over the groups; each value is published under its IO name), and the interlock that may refuse to switch a DO.
     /// Interlock file: a Tag (a logic DI, named in tagNames) holds while all its Limits hold; an
     /// Action lets DO switch to Value only while all its Limits hold. A Limit names a DI or a Tag
     /// and the Value it must have.
@@ -89,6 +90,11 @@ namespace Torrozo.Core.RT.IOCore
                 _ios = ios;
                 _tags = tags;
                 _interlocks = interlocks;
+                foreach (var io in ios)
+                {
+                    var item = io.Value;
+                    DATA.Subscribe(io.Key, () => Value(item));
+                }
                 return true;
             }
             catch (Exception ex)
@@ -185,6 +191,21 @@ namespace Torrozo.Core.RT.IOCore
                 return false;
             io.Item1.AO[io.Item3] = value;
             return true;
+        }
+
+        private static object Value(Tuple<IOGroup, IOType, int> io)
+        {
+            switch (io.Item2)
+            {
+                case IOType.DI:
+                    return io.Item1.DI[io.Item3];
+                case IOType.DO:
+                    return io.Item1.DO[io.Item3];
+                case IOType.AI:
+                    return io.Item1.AI[io.Item3];
+                default:
+                    return io.Item1.AO[io.Item3];
+            }
         }
 
         private List<Tuple<string, bool, bool>> Limits(XmlElement node)

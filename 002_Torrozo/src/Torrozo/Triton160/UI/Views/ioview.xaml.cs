@@ -2,6 +2,7 @@ using Torrozo.Core.RT.IOCore;
 using Torrozo.Core.Util;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -17,11 +18,45 @@ namespace Torrozo.Triton160.UI.Views
     public partial class IOView : UserControl
     {
         private bool _isLoaded = false;
+        private PeriodicJob _timer;
+        private volatile bool _isVisible;
 
         public IOView()
         {
             InitializeComponent();
             this.Loaded += new RoutedEventHandler(IOView_Loaded);
+            this.IsVisibleChanged += IOView_IsVisibleChanged;
+        }
+
+        void IOView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            _isVisible = IsVisible;
+            if (_isVisible && _timer == null)
+                _timer = new PeriodicJob(1000, Poll, "IOView", true, true);
+        }
+
+        /// <summary>
+        /// Once a second while the view is visible: RT's values under the IO names (null when RT
+        /// was not reached) are shown, DI/DO buttons checked when on, AI/AO labels with the value.
+        /// </summary>
+        private bool Poll()
+        {
+            if (!_isVisible)
+                return true;
+            List<string> keys = null;
+            Dispatcher.Invoke(new Action(() => keys = _dicDiButton.Keys.Concat(_dicDoButton.Keys)
+                .Concat(_dicAiValueDecimal.Keys).Concat(_dicAoValueDecimal.Keys).ToList()));
+            var values = Singleton<Triton160UiSystem>.Instance.WCF.Query.PollData(keys);
+            if (values == null)
+                return true;
+            Dispatcher.Invoke(new Action(() =>
+            {
+                foreach (var button in _dicDiButton.Concat(_dicDoButton))
+                    button.Value.IsChecked = values[button.Key] as bool?;
+                foreach (var label in _dicAiValueAscii.Concat(_dicAiValueDecimal).Concat(_dicAoValueAscii).Concat(_dicAoValueDecimal))
+                    label.Value.Content = values[label.Key];
+            }));
+            return true;
         }
 
         void IOView_Loaded(object sender, RoutedEventArgs e)

@@ -7,6 +7,7 @@ using Torrozo.Core.RT.Device.Unit;
 using Torrozo.Core.RT.Event;
 using Torrozo.Core.RT.Fsm;
 using Torrozo.Core.RT.IOCore;
+using Torrozo.Core.RT.OperationCenter;
 using Torrozo.Core.RT.SCCore;
 using Torrozo.Core.RT.Simulator;
 using Torrozo.Core.Util;
@@ -107,6 +108,17 @@ namespace Triton160.Tests
             var keys = Singleton<DataManager>.Instance.GetKeys();
             Assert.All(Singleton<SystemConfigManager>.Instance.GetMonitorDataList(), item => Assert.Contains(item.Item1, keys));
             Assert.Equal(io.GetIONameList("local", IOType.AO), IO.GetIONameList(IOType.AO));
+        }
+
+        [Fact]
+        public void DeviceCmdOpensAGasLineValveAndASecondOneClosesIt()
+        {
+            var io = Io.Value;
+            // The overview's TurnValveCommand sends the clicked valve's name and !Feedback.
+            OP.DoOperation("DeviceCmd", "ValveMfc1", "TurnValve", true);
+            IoSimulatorTests.Until(() => (bool)DATA.Poll("System.IoValve.ValveMfc1.Status"));
+            OP.DoOperation("DeviceCmd", "ValveMfc1", "TurnValve", false);
+            IoSimulatorTests.Until(() => !(bool)DATA.Poll("System.IoValve.ValveMfc1.Status"));
         }
     }
 }

@@ -3,9 +3,10 @@
  * and the manual operations, each sent to RT under its TritonOperation name: pump down, stop pump,
  * vent, cycle purge, gas flow with the five MFC set points (boxed doubles, sccm), stop gas flow,
  * RF power (the power and, in manual match mode, C1/C2 through Rf's device commands, then RfPower
- * with the on time in s), abort recipe and skip step (both confirmed first). Entered values are
- * checked as the resource texts say before anything is sent. The operations run only with full
- * control permission, which the view sets at load.
+ * with the on time in s), abort recipe and skip step (both confirmed first), and a gas line's
+ * valve turned through its device command (opened when it reports closed, closed when open).
+ * Entered values are checked as the resource texts say before anything is sent. The operations run
+ * only with full control permission, which the view sets at load.
  */
 using System;
 using System.Globalization;
@@ -127,6 +128,7 @@ namespace Triton160.UI.ViewModel
         public ICommand RfPowerCommand { get; private set; }
         public ICommand AbortRecipeCommand { get; private set; }
         public ICommand SkipStepCommand { get; private set; }
+        public ICommand TurnValveCommand { get; private set; }
 
         public OverviewViewModel() : base("OverviewViewModel")
         {
@@ -140,6 +142,7 @@ namespace Triton160.UI.ViewModel
             RfPowerCommand = new DelegateCommand<object>(DoRfPower, canOperate);
             AbortRecipeCommand = new DelegateCommand<object>(AbortRecipe, canOperate);
             SkipStepCommand = new DelegateCommand<object>(SkipRecipe, canOperate);
+            TurnValveCommand = new DelegateCommand<object>(TurnValve, canOperate);
 
             // The view checks typed power against Rf.ScalePower before the first poll.
             Rf = new AITRfData();
@@ -232,6 +235,18 @@ namespace Triton160.UI.ViewModel
 
             DoOperation(TritonOperation.DeviceCmd, TritonDevice.Rf.ToString(), AITRfOperation.Power.ToString(), power.ToString(CultureInfo.InvariantCulture));
             DoOperation(TritonOperation.RfPower, onTime);
+        }
+
+        /// <summary>
+        /// param is the clicked gas line's valve device name.
+        /// </summary>
+        private void TurnValve(object param)
+        {
+            foreach (AITValveData valve in new[] { ValveMfc1, ValveMfc2, ValveMfc3, ValveMfc4, ValveMfc5 })
+            {
+                if (valve != null && valve.DeviceName == (string)param)
+                    DoOperation(TritonOperation.DeviceCmd, valve.DeviceName, "TurnValve", !valve.Feedback);
+            }
         }
 
         private void AbortRecipe(object param)

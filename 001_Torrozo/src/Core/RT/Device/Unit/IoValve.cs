@@ -1,4 +1,6 @@
+using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Xml;
 using Torrozo.Core.Common.DeviceData;
 using Torrozo.Core.RT.SCCore;
@@ -8,7 +10,8 @@ namespace Torrozo.Core.RT.Device.Unit
     /// <summary>
     /// A valve: DO doOpen opens it, DI diOpen reports it open. When the feedback stays apart from
     /// the command longer than System_ValveFeedbackAlarmTime (s), one alarm is posted; it is posted
-    /// again only after the feedback has followed or after a reset.
+    /// again only after the feedback has followed or after a reset. Operation "&lt;Name&gt;.TurnValve"
+    /// (true = open).
     /// </summary>
     public class IoValve : BaseDevice, IDevice
     {
@@ -50,6 +53,8 @@ namespace Torrozo.Core.RT.Device.Unit
             SubscribeData(() => new AITValveData { DeviceName = Name, DisplayName = Display, SetPoint = SetPoint, Feedback = Status });
             SubscribeValue("Status", () => Status);
             SubscribeValue("SetPoint", () => SetPoint);
+            RegisterOperation("TurnValve", (out string reason, int time, object[] param) =>
+                TurnValve(Convert.ToBoolean(param[0], CultureInfo.InvariantCulture), out reason));
             return true;
         }
 

@@ -8,7 +8,7 @@ namespace Triton160.Tests
     public class FinsDataDeviceTests
     {
         [Fact]
-        public void WritesOutputsAndReadsInputsOverFinsAndARejectedAreaMarksTheDeviceClosed()
+        public void WritesOutputsAndReadsInputsOverFinsAndARejectedReadOrAShortWriteFails()
         {
             // FinsDataDevice's port is fixed at 9600.
             var plc = new FinsPlcServer(9600);
@@ -39,13 +39,14 @@ namespace Triton160.Tests
                 Assert.Equal(-0.1f, input.AI[149]);
                 Assert.True(dev.IsOpen("local"));
 
-                // The PLC answers an unknown area with end code 1101: DI stays zero, the device reports closed.
+                // Fewer AO values than the AO length: nothing is written.
+                Assert.False(dev.Write(new PLC_OUTPUT_DATA { DO = new byte[200], AO = new float[10] }));
+
+                // The PLC answers an unknown area with end code 1101: the read gives nothing, the device reports closed.
                 var bad = new FinsDataDevice("127.0.0.1", 20, 160, (BlockType)0x01, 0, 0, BlockType.WR,
                     1000, 150, BlockType.D, 1000, 0, BlockType.D);
                 Assert.True(bad.Open());
-                input = (PLC_INPUT_DATA)bad.Read<PLC_INPUT_DATA>();
-                Assert.Equal(0, input.DI[3]);
-                Assert.Equal(12.5f, input.AI[1]);
+                Assert.Null(bad.Read<PLC_INPUT_DATA>());
                 Assert.False(bad.IsOpen("local"));
                 dev.Close();
             }

@@ -179,6 +179,9 @@ namespace Triton160.Tests
             Assert.Equal(new[] { true, false, true, true }, new[] { DeviceModel.ValveMfc1.Status, DeviceModel.ValveMfc2.Status,
                 DeviceModel.ValveMfc3.Status, DeviceModel.ValveProcessGasFinal.Status });
             Assert.True(Math.Abs(DeviceModel.MfcGas3.FeedBack - 30) < 5 && DeviceModel.MfcGas1.SetPoint == 20);
+            // Set points not given are zero: line 3 closes.
+            Run("Gas Flow", PMEntity.MSG.GasFlow, 20.0);
+            IoSimulatorTests.Until(() => !DeviceModel.ValveMfc3.Status);
 
             Run("Stop Gas Flow", PMEntity.MSG.StopGasFlow);
             Assert.Equal(0, DeviceModel.MfcGas3.SetPoint);
@@ -245,13 +248,18 @@ namespace Triton160.Tests
             results.Delete(item.Id);
         }
 
-        private string SaveRecipe(string step2)
+        /// <summary>
+        /// Saves (again) this test's recipe: step "one" of 2 s, step "two" of step2; with loop
+        /// they are a loop of 2 passes.
+        /// </summary>
+        private string SaveRecipe(string step2, bool loop = false, bool purge = false)
         {
-            string name = _recipe = "PmTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            string step = "<Step Name=\"{0}\" Time=\"{1}\" Loop=\"\" EndBy=\"EndByStepTime\" Rf.SetPower=\"0\" MfcGas1.Ramp=\"20\" />";
+            string name = _recipe = _recipe ?? "PmTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string step = "<Step Name=\"{0}\" Time=\"{1}\" Loop=\"{2}\" EndBy=\"EndByStepTime\" Rf.SetPower=\"0\" MfcGas1.Ramp=\"20\" />";
             Assert.True(Singleton<RecipeFileManager>.Instance.SaveRecipe(M, name, string.Format(
-                "<TableRecipeData BasePressure=\"{0}\" PumpDownLimit=\"20\" PurgeActive=\"false\">{1}{2}</TableRecipeData>",
-                Math.Max(Pressure - 2000, 300), string.Format(step, "one", "00:00:02"), string.Format(step, "two", step2))));
+                "<TableRecipeData BasePressure=\"{0}\" PumpDownLimit=\"20\" PurgeActive=\"{1}\">{2}{3}</TableRecipeData>",
+                Math.Max(Pressure - 2000, 300), purge ? "true" : "false",
+                string.Format(step, "one", "00:00:02", loop ? "Loop 2" : ""), string.Format(step, "two", step2, loop ? "Loop End" : ""))));
             Sc("System_VentTime", 0.0);
             return name;
         }
@@ -315,7 +323,7 @@ namespace Triton160.Tests
         [Fact]
         public void RecipeAbortCleansUpThroughPostProcessAndLogsTheRunAsAborted()
         {
-            string name = SaveRecipe("00:10:00");
+            string name = SaveRecipe("00:10:00", true);
             RunRecipe(name, "LOT-B");
             Assert.True(Post(PMEntity.MSG.RciepeAbort));
             IoSimulatorTests.Until(() => State == PMState.PostProcess);
@@ -325,6 +333,23 @@ namespace Triton160.Tests
             Guid run = Pm.CurrentRunningJob.RecipeRunId;
             Assert.Equal("Aborted", Log(name, "LOT-B").RecipeResult);
             Assert.Equal(new[] { "ProcessAborted", "ProcessAborted" }, Records(run).Where(t => t.StartsWith("ProcessA") || t == "ProcessFinished"));
+
+            // The loop aborted in its first pass leaves the next run both of its passes.
+            RunRecipe(SaveRecipe("00:00:01", true), "LOT-B2");
+            IoSimulatorTests.Until(() => State == PMState.Idle, 40000);
+            Assert.Equal(4, Records(Pm.CurrentRunningJob.RecipeRunId).Count(t => t == "ProcessStepStart"));
+        }
+
+        [Fact]
+        public void AFailedPostProcessEndsInError()
+        {
+            Sc("ProcessConfig_PurgeCycleCount", 1.0);
+            Sc("ProcessConfig_PurgePumpPressure", 1.0);
+            Sc("ProcessConfig_PurgePumpTimeLimit", 1.0);
+            RunRecipe(SaveRecipe("00:00:01", false, true), "LOT-E");
+            IoSimulatorTests.Until(() => State == PMState.PostProcess, 20000);
+            IoSimulatorTests.Until(() => State != PMState.PostProcess, 30000);
+            Assert.Equal(PMState.Error, State);
         }
 
         [Fact]

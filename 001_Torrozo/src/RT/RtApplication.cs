@@ -161,6 +161,7 @@ namespace Torrozo.RT
             {
                 // Any exception in the chain stops startup; managers that already started are not
                 // terminated here.
+                LOG.Write(ex, "System Initialize Failed");
                 System.Windows.Forms.MessageBox.Show("System Initialize Failed, please check the log file for detail information. \r\n" + ex.Message);
                 return false;
             }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Torrozo.Core.Util;
 
@@ -55,9 +56,9 @@ namespace Torrozo.Core.RT.Event
             Singleton<EventManager>.Instance.ClearAlarmEvent();
         }
 
-        public static List<EventItem> QueryDBEvent(string sql)
+        public static List<EventItem> QueryDBEvent(DateTime from, DateTime to, int maxRows)
         {
-            return Singleton<EventManager>.Instance.QueryDBEvent(sql);
+            return Singleton<EventManager>.Instance.QueryDBEvent(from, to, maxRows);
         }
     }
 }

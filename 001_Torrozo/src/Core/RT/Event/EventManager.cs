@@ -133,13 +133,13 @@ namespace Torrozo.Core.RT.Event
         }
 
         /// <summary>
-        /// Runs sql (over "EventData") and reads each row back as an event; columns the query
-        /// leaves out keep their defaults. Errors reach the caller.
+        /// The events of "EventData" from from up to (not including) to, newest first, at most
+        /// maxRows of them; each row is read back as an event. Errors reach the caller.
         /// </summary>
-        public List<EventItem> QueryDBEvent(string sql)
+        public List<EventItem> QueryDBEvent(DateTime from, DateTime to, int maxRows)
         {
             List<EventItem> list = new List<EventItem>();
-            DataSet ds = DB.ExecuteDataset(sql);
+            DataSet ds = DB.ExecuteDataset("SELECT * FROM \"EventData\" WHERE \"OccuringTime\" >= @p0 AND \"OccuringTime\" < @p1 ORDER BY \"OccuringTime\" DESC LIMIT @p2", from, to, maxRows);
             foreach (DataRow row in ds.Tables[0].Rows)
             {
                 object type = Cell(row, "Type");

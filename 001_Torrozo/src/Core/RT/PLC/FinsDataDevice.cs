@@ -140,11 +140,12 @@ namespace Torrozo.Core.RT.PLC
 
             try
             {
-                if (_isOpened)
+                if (msender != null)
                 {
                     LOG.Write(string.Format("关闭连接，PLC {0}:{1}", _ip, port));
                     _isOpened = false;
                     msender.Close();
+                    msender = null;
                 }
             }
             catch (Exception e)
@@ -156,7 +157,7 @@ namespace Torrozo.Core.RT.PLC
         /// <summary>
         /// DI and AI are always allocated at 200 elements, so the configured lengths must not
         /// exceed 200. On an exception the method closes the connection and returns null, not a
-        /// partial object.
+        /// partial object; an error reply, which marks the device closed, also returns null.
         /// </summary>
         public object Read<T>()
         {
@@ -174,7 +175,7 @@ namespace Torrozo.Core.RT.PLC
 
                 ReadBlock_float(_aiBlockType, (ushort)_aiStartPosition, (ushort)_aiLength, ref obj.AI);
 
-                return obj;
+                return _isOpened ? (object)obj : null;
             }
             catch (Exception e)
             {
@@ -186,7 +187,7 @@ namespace Torrozo.Core.RT.PLC
 
         /// <summary>
         /// The buffer must be a PLC_OUTPUT_DATA; any other type fails the cast, is logged, and
-        /// closes the connection.
+        /// closes the connection. An error reply, which marks the device closed, returns false.
         /// </summary>
         public bool Write<T>(T buffer)
         {
@@ -203,7 +204,7 @@ namespace Torrozo.Core.RT.PLC
 
                 WriteBlock_Byte(_doBlockType, (ushort)_doStartPosition, (ushort)_doLength, tmpData.DO);
 
-                return true;
+                return _isOpened;
             }
             catch (Exception e)
             {
@@ -511,7 +512,7 @@ namespace Torrozo.Core.RT.PLC
                 }
             }
             catch (Exception exp)
-            { LOG.Write(exp); }
+            { LOG.Write(exp); throw; }
 
 
             msock.Send(finsHeader2, SocketFlags.None);
@@ -590,7 +591,7 @@ namespace Torrozo.Core.RT.PLC
                 }
             }
             catch (Exception exp)
-            { LOG.Write(exp); }
+            { LOG.Write(exp); throw; }
 
 
             msock.Send(finsHeader2, SocketFlags.None);

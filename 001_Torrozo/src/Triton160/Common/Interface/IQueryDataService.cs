@@ -28,7 +28,7 @@ namespace Torrozo.Triton160.Common.Interface
         object GetConfig(string key);
 
         [OperationContract]
-        List<EventItem> QueryDBEvent(string sql);
+        List<EventItem> QueryDBEvent(DateTime from, DateTime to, int maxRows);
 
         [OperationContract]
         Dictionary<string, object> PollHardwareConfig(IEnumerable<string> keys);

@@ -206,11 +206,13 @@ namespace Torrozo.Triton160.RT.Module
             Transition(PMState.Vent, MSG.Abort, fAbortVent, PMState.Idle);
             // Vent and PumpDown can switch straight into each other without passing through Idle.
             Transition(PMState.Vent, MSG.PumpDown, fVentToPumping, PMState.PumpDown);
+            Transition(PMState.Vent, MSG.Error, null, PMState.Error);
 
             Transition(PMState.Idle, MSG.PumpDown, fStartPumpDown, PMState.PumpDown);
             Transition(PMState.PumpDown, FSM_MSG.TIMER, fPumpDown, PMState.Idle);
             Transition(PMState.PumpDown, MSG.Abort, fAbortPumping, PMState.Idle);
             Transition(PMState.PumpDown, MSG.Vent, fPumpingToVent, PMState.Vent);
+            Transition(PMState.PumpDown, MSG.Error, null, PMState.Error);
 
             Transition(PMState.Idle, MSG.StopPumpDown, fStartStopPump, PMState.StopPumpDown);
             Transition(PMState.StopPumpDown, FSM_MSG.TIMER, fStopPump, PMState.Idle);
@@ -276,6 +278,7 @@ namespace Torrozo.Triton160.RT.Module
             Transition(PMState.PostProcess, FSM_MSG.TIMER, fPostProcess, PMState.Idle);
             Transition(PMState.PostProcess, MSG.Abort, fAbortPostProcess, PMState.Idle);
             Transition(PMState.PostProcess, MSG.RciepeAbort, fAbortPostProcess, PMState.Idle);
+            Transition(PMState.PostProcess, MSG.Error, null, PMState.Error);
 
             // Every exit from PostProcess reports the lot as finished, whether it ended by
             // completion, abort or error.
@@ -634,13 +637,13 @@ namespace Torrozo.Triton160.RT.Module
 
         bool fVentToPumping(object[] objs)
         {
-            // The running vent must abort cleanly before pumping starts. Otherwise Error is
-            // posted, although PumpDown is still entered first.
+            // The running vent must abort cleanly before pumping starts. Otherwise Vent is kept
+            // and Error is posted, which leaves it for Error.
             Result ret = _ventRountine.Abort();
             if (ret != Result.DONE)
             {
                 PostMsg(PMEntity.MSG.Error);
-                return true;
+                return false;
             }
 
             // The start result is ignored. If the start fails, the next timer tick in PumpDown
@@ -697,7 +700,7 @@ namespace Torrozo.Triton160.RT.Module
             if (ret != Result.DONE)
             {
                 PostMsg(PMEntity.MSG.Error);
-                return true;
+                return false;
             }
 
             fStartVent(null);
@@ -931,11 +934,11 @@ namespace Torrozo.Triton160.RT.Module
             _processStatus = Resources.PMEntity_fStartPreProcess_PreparingRunningRecipe;
 
             Torrozo.Core.RT.Routine.Result ret = preProcessRoutine.Start(objs);
-            // A pre-process that finishes at once stays in RunRecipe without an event. Nothing
-            // else moves it on from there except an abort or error message.
+            // A pre-process that finishes at once still enters PreProcess, whose timer then posts
+            // Process.
             if (ret == Result.DONE)
             {
-                return false;
+                return true;
             }
             else if (ret == Result.FAIL)
             {
@@ -1045,17 +1048,17 @@ namespace Torrozo.Triton160.RT.Module
 
             Result ret = postProcessRoutine.Start(new object[]{
                 processRoutine.CurrentRecipeRunningName, processRoutine.CurrentRecipeContent});
-            // If cleanup finishes or fails at once, the handler returns false and the state is
-            // kept. On the Error message this keeps Process, and a failure posts a further Error.
+            // If cleanup finishes or fails at once, Process is still left; a failure also posts an
+            // Error, which PostProcess takes to Error.
             if (ret == Result.DONE)
             {
-                return false;
+                return true;
             }
             else if (ret == Result.FAIL)
             {
                 PostMsg(PMEntity.MSG.Error);
                 _processStatus = Resources.PMEntity_fAbortProcess_RunRecipeAborted;
-                return false;
+                return true;
             }
             return true;
         }
@@ -1137,7 +1140,8 @@ namespace Torrozo.Triton160.RT.Module
         bool fPostProcess(object[] objs)
         {
             _processStatus = Resources.PMEntity_fPostProcess_RunRecipeCyclePurge;
-            // Both success and failure leave for Idle. Failure also posts an Error message.
+            // Success leaves for Idle. Failure stays and posts an Error message, which leaves for
+            // Error.
             Result ret = postProcessRoutine.Monitor();
             if (ret == Result.DONE)
             {
@@ -1148,7 +1152,7 @@ namespace Torrozo.Triton160.RT.Module
             {
                 _processStatus = Resources.PMEntity_fPostProcess_RunRecipeCyclePurgeError;
                 PostMsg(PMEntity.MSG.Error);
-                return true;
+                return false;
             }
 
             return false;

@@ -342,8 +342,7 @@ namespace Torrozo.Triton160.RT.Routine
         }
 
         /// <summary>
-        /// If the pumping valve is null, the action succeeds, but the wait reads its Status
-        /// directly.
+        /// A null pumping valve counts as opened at once.
         /// </summary>
         public void OpenPumpingValve(int id, string name, int time, Action<string> notify, Action<string> error)
         {
@@ -359,7 +358,7 @@ namespace Torrozo.Triton160.RT.Routine
                 return true;
             }, () =>
             {
-                return DeviceModel.ValveChamberPumping.Status;
+                return DeviceModel.ValveChamberPumping == null || DeviceModel.ValveChamberPumping.Status;
             }, time * 1000);
             if (result.Item1)
             {
@@ -1342,12 +1341,12 @@ namespace Torrozo.Triton160.RT.Routine
         /// </summary>
         public void CheckPumpingOn(int id, string name)
         {
-            // Both the main pump and the pumping valve must be on. The pumping valve is read
-            // without a null check.
+            // Both the main pump and the pumping valve must be on; a missing pumping valve counts
+            // as open.
             var result = Check(id, () =>
             {
                 Notify(name);
-                return DeviceModel.MainPump.IsRunning && DeviceModel.ValveChamberPumping.Status;
+                return DeviceModel.MainPump.IsRunning && (DeviceModel.ValveChamberPumping == null || DeviceModel.ValveChamberPumping.Status);
             });
             if (result.Item1)
             {
@@ -1424,18 +1423,18 @@ namespace Torrozo.Triton160.RT.Routine
         /// </summary>
         public void VentToPrecision(int stepId, string name, int timeVent, Action<string> notify, Action<string> error)
         {
-            // The pumping valve is closed before the vent valve opens. The step then holds for
-            // timeVent seconds, so 30 gives 30000 ms.
+            // The pumping valve is closed before the vent valve opens; a missing valve counts as
+            // done. The step then holds for timeVent seconds, so 30 gives 30000 ms.
             var result = Delay(stepId, () =>
             {
                 notify(name);
                 string reason;
-                if (!DeviceModel.ValveChamberPumping.TurnValve(false, out reason))
+                if (DeviceModel.ValveChamberPumping != null && !DeviceModel.ValveChamberPumping.TurnValve(false, out reason))
                 {
                     error(reason);
                     return false;
                 }
-                if (!DeviceModel.ValveChamberVent.TurnValve(true, out reason))
+                if (DeviceModel.ValveChamberVent != null && !DeviceModel.ValveChamberVent.TurnValve(true, out reason))
                 {
                     error(reason);
                     return false;

@@ -46,13 +46,13 @@ namespace Torrozo.Triton160.RT.Simulator
         {
             try
             {
-                _simulator.Write(type, (PLC_OUTPUT_DATA)(object)buffer);
+                return _simulator.Write(type, (PLC_OUTPUT_DATA)(object)buffer);
             }
             catch (Exception ex)
             {
                 LOG.Write(ex);
             }
-            return true;
+            return false;
         }
 
         public List<string> GetTypes()

@@ -39,9 +39,9 @@ namespace Torrozo.Triton160.RT.WCF
             return CONFIG.Poll(key);
         }
 
-        public List<EventItem> QueryDBEvent(string sql)
+        public List<EventItem> QueryDBEvent(DateTime from, DateTime to, int maxRows)
         {
-            return EV.QueryDBEvent(sql);
+            return EV.QueryDBEvent(from, to, maxRows);
         }
 
         public Dictionary<string, object> PollHardwareConfig(IEnumerable<string> keys)

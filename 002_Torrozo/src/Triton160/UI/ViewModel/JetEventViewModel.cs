@@ -5,7 +5,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using Torrozo.Core.RT.Event;
 using Torrozo.Core.UI.MVVM;
 using Torrozo.Core.Util;
@@ -45,17 +44,13 @@ namespace Triton160.UI.ViewModel
         }
 
         /// <summary>
-        /// Reads the events of the chosen days. The query service takes SQL text only, so the
-        /// two times are written into it as timestamps; no typed text goes into the query. The
+        /// Reads the events of the chosen days through the query service. The
         /// list is replaced only when the answer differs in count or newest event, so the grid
         /// keeps its selection between ticks; no answer keeps the list.
         /// </summary>
         public void UpdateEvents()
         {
-            string sql = string.Format(CultureInfo.InvariantCulture,
-                "SELECT * FROM \"EventData\" WHERE \"OccuringTime\" >= '{0:yyyy-MM-dd HH:mm:ss}' AND \"OccuringTime\" < '{1:yyyy-MM-dd HH:mm:ss}' ORDER BY \"OccuringTime\" DESC LIMIT {2}",
-                BeginDate.Date, EndDate.Date.AddDays(1), MaxRows);
-            List<EventItem> events = Singleton<Triton160UiSystem>.Instance.WCF.Query.QueryDBEvent(sql);
+            List<EventItem> events = Singleton<Triton160UiSystem>.Instance.WCF.Query.QueryDBEvent(BeginDate.Date, EndDate.Date.AddDays(1), MaxRows);
             if (events != null && (Events == null || events.Count != Events.Count
                 || (events.Count > 0 && events[0].OccuringTime != Events[0].OccuringTime)))
                 Events = events;

@@ -26,7 +26,7 @@ namespace Torrozo.Triton160.RT.Routine.PM
         private double _pressureAlarmTime;
 
         /// <summary>
-        /// Holds up to six setpoints, filled in argument order.
+        /// Holds up to six setpoints, filled in argument order; a slot with no argument is zero.
         /// </summary>
         private double[] _mfcSetPoint = new double[6];
 
@@ -56,6 +56,7 @@ namespace Torrozo.Triton160.RT.Routine.PM
             _pressureAlarmTime = SC.GetSC<double>("System_GasFlowPressureAlarmTime").Value;
 
             int i = 0;
+            Array.Clear(_mfcSetPoint, 0, _mfcSetPoint.Length);
             foreach (var obj in objs)
             {
                 // Each argument must be a boxed double, or the cast throws; more than six

@@ -76,7 +76,8 @@ namespace Torrozo.Triton160.RT.Routine.PM
 		}
 
 		/// <summary>
-		/// Closes the chamber pumping valve after the base abort; a failure to close is reported
+		/// Closes the chamber pumping valve (a missing one counts as closed) after the base abort;
+		/// a failure to close is reported
 		/// and returns FAIL.
 		/// </summary>
 		public Result Abort()
@@ -84,7 +85,7 @@ namespace Torrozo.Triton160.RT.Routine.PM
 			base.Abort();
 
 			string msg = String.Empty;
-			if (!DeviceModel.ValveChamberPumping.TurnValve(false, out msg))
+			if (DeviceModel.ValveChamberPumping != null && !DeviceModel.ValveChamberPumping.TurnValve(false, out msg))
 			{
 				Notify(msg);
 

@@ -65,7 +65,8 @@ namespace Torrozo.Triton160.RT.Routine.PM
 		public void StopGasFlow(int id, string name, Action<string> notify, Action<string> error)
 		{
 			// The action runs once and the completion check always passes, so the 10000 ms timeout
-			// cannot expire in practice.
+			// cannot expire in practice. A valve that refuses to close is reported and fails the
+			// step once every line has been stopped.
 			var tup = ExecuteAndWait(id,
 				() =>
 				{
@@ -74,18 +75,25 @@ namespace Torrozo.Triton160.RT.Routine.PM
 					IoMfc[] mfcs = new IoMfc[] { DeviceModel.MfcGas1, DeviceModel.MfcGas2, DeviceModel.MfcGas3, DeviceModel.MfcGas4, DeviceModel.MfcGas5 };
 
 					string msg = string.Empty;
+					bool closed = true;
 					// Valves and MFCs are paired by index, so both arrays must list gases in the
 					// same order.
 					for (int i = 0; i < mfcs.Length; i++)
 					{
-						if (valves[i] != null)
-							valves[i].TurnValve(false, out msg);
+						if (valves[i] != null && !valves[i].TurnValve(false, out msg))
+						{
+							error(msg);
+							closed = false;
+						}
 						if (mfcs[i] != null)
 							mfcs[i].Ramp(0, 0);
 					}
-					if (DeviceModel.ValveProcessGasFinal != null)
-						DeviceModel.ValveProcessGasFinal.TurnValve(false, out msg);
-					return true;
+					if (DeviceModel.ValveProcessGasFinal != null && !DeviceModel.ValveProcessGasFinal.TurnValve(false, out msg))
+					{
+						error(msg);
+						closed = false;
+					}
+					return closed;
 				}, () => true, 10000);
 
 			if (tup.Item1)

@@ -222,7 +222,7 @@ namespace Torrozo.Triton160.RT.Routine.Process
             
             // Step and loop counters are reset before the state is set to ExecStep, so the first
             // Monitor call runs step 0.
-            CurStepNum = CurStepTotalLoopCount = 0;        
+            CurStepNum = CurStepTotalLoopCount = CurrentLoopCount = 0;        
             // A 1000 ms start makes the first estimate wait a second after the recipe starts.
             _estimatedTimeCalcTimer.Start(1000);
             EV.PostSoundMessage(string.Format("Run Recipe {0}", CurrentRecipeRunningName));

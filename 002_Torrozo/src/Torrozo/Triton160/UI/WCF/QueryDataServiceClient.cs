@@ -64,13 +64,10 @@ namespace Torrozo.Triton160.UI.WCF
             return result;
         }
 
-        /// <summary>
-        /// The SQL text is passed to the service as given; nothing here builds or checks it.
-        /// </summary>
-        public List<EventItem> QueryDBEvent(string sql)
+        public List<EventItem> QueryDBEvent(DateTime from, DateTime to, int maxRows)
         {
             List<EventItem> result = null;
-            Invoke(svc => { result = svc.QueryDBEvent(sql); });
+            Invoke(svc => { result = svc.QueryDBEvent(from, to, maxRows); });
             return result;
         }
 

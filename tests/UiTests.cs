@@ -89,9 +89,13 @@ namespace Triton160.Tests
         public void LoginKeepsTheAccountForTheSessionAndLogoffEndsIt()
         {
             var account = Singleton<WcfClient>.Instance.Account;
-            Assert.Null(account.Login("admin", "wrong").AccountInfo);
+            var vm = new LoginViewModel();
+            vm.SetLoginResult(account.Login("admin", "wrong"));
+            Assert.Null(vm.AccountInfo);
+            // Terminate after a cancelled login stops a pump that never started.
+            new UiEvent().Stop();
             LoginResult ok = account.Login("admin", "admin");
-            new LoginViewModel().SetLoginResult(ok);
+            vm.SetLoginResult(ok);
             Assert.Equal("admin", ((Account)Globals.Session["CurrentUser"]).AccountId);
             LoginResult info = account.GetAccountInfo("admin");
             Assert.NotNull(ok.SessionId);

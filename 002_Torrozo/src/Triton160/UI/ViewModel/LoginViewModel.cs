@@ -67,7 +67,7 @@ namespace Triton160.UI.ViewModel
             Globals.Session["IsSuperUser"] = result.AccountInfo != null && String.Compare(result.AccountInfo.AccountId, "torrozo", true) == 0;
             AccountInfo = result.AccountInfo;
             SessionId = result.SessionId;
-            Role = AccountInfo.Role;
+            Role = AccountInfo != null ? AccountInfo.Role : null;
         }
 
         #region Member

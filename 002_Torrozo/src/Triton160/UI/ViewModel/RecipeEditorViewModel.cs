@@ -124,9 +124,9 @@ namespace Triton160.UI.ViewModel
                     foreach (System.Xml.XmlNode step in nodes)
                     {
                         var torrozoTableRecipeFormatCatalogGroup = new TorrozoTableRecipeFormatCatalogGroup();
-                        if (step.BaseURI.ToLower() != "mos")
+                        if (step.Attributes["Name"].Value.ToLower() != "mos")
                         {
-                            torrozoTableRecipeFormatCatalogGroup.DisplayName = step.BaseURI;
+                            torrozoTableRecipeFormatCatalogGroup.DisplayName = step.Attributes["Name"].Value;
                             var hasPermission = false;
                             bool.TryParse(step.Attributes["Permission"].Value, out hasPermission);
                             torrozoTableRecipeFormatCatalogGroup.HasPermission = hasPermission;

@@ -33,9 +33,9 @@ namespace Torrozo.Triton160.UI.ViewModel
                 "RfConfig_EnablePulsingFunction","PressureControlConfig_EnableThrottleValve" ,"PressureControlConfig_PumpEnableN2Pressure","PressureControlConfig_PumpEnableWaterFlow"});
         }
                 /// <summary>
-                /// Stays en-US until CultureChanged reports another culture.
+                /// Starts at the culture set at start-up and follows CultureChanged.
                 /// </summary>
-                private string _culture = "en-US";
+                private string _culture = Singleton<Triton160UiSystem>.Instance.Culture;
         private void CultureChanged(string s)
         { 
             _culture = s;

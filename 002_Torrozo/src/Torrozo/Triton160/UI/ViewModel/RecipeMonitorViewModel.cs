@@ -16,7 +16,7 @@ namespace Torrozo.Triton160.UI.ViewModel
 
         public ProcessDataChartDataItem ProcessChartData { get; set; }
 
-        private string _culture = "en-US";
+        private string _culture = Singleton<Triton160UiSystem>.Instance.Culture;
 
         #endregion
 

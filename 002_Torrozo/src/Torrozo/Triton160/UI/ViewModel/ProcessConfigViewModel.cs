@@ -315,7 +315,7 @@ namespace Torrozo.Triton160.UI.ViewModel
 
             if (String.IsNullOrEmpty(setPoint))
             {
-                System.Windows.MessageBox.Show(string.Format(Resources.ProcessConfigViewModel_SetConfig_SetPoint0IsNotValid, setPoint));
+                System.Windows.MessageBox.Show(string.Format(Resources.ProcessConfigViewModel_SetConfig_SetPoint0IsNotValid, configItem));
                 return;
             }
 

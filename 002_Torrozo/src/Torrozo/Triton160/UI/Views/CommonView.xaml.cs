@@ -29,6 +29,7 @@ namespace Torrozo.Triton160.UI.Views
         /// before it is shown.
         /// </summary>
         MessageControl _balloonControl;
+        Hardcodet.Wpf.TaskbarNotification.TaskbarIcon _notifyIcon;
         TopViewModel _vm;
         public TopView()
         {
@@ -85,10 +86,10 @@ namespace Torrozo.Triton160.UI.Views
 
         private void ShowNotifyIcon(int time)
         {
-            // Each call creates a new tray icon, whose custom balloon slides in and closes after
-            // time milliseconds (2000 is two seconds).
-            Hardcodet.Wpf.TaskbarNotification.TaskbarIcon notifyIcon = new Hardcodet.Wpf.TaskbarNotification.TaskbarIcon();
-            notifyIcon.ShowCustomBalloon(_balloonControl, System.Windows.Controls.Primitives.PopupAnimation.Slide, time);
+            // The first call creates the tray icon and later calls reuse it; its custom balloon
+            // slides in and closes after time milliseconds (2000 is two seconds).
+            if (_notifyIcon == null) _notifyIcon = new Hardcodet.Wpf.TaskbarNotification.TaskbarIcon();
+            _notifyIcon.ShowCustomBalloon(_balloonControl, System.Windows.Controls.Primitives.PopupAnimation.Slide, time);
         }
 
         private void PopDialog(EventItem item)

@@ -2,8 +2,8 @@
  * Holds the desktop's connections to the controller: one client per service, plus an event client
  * whose callback feeds controller events into the UI event queue. After Initialize, a one-second
  * job re-registers with the event service under a per-run Guid. The registration result decides
- * whether operation requests are sent or only reported as events. Terminate unregisters with the
- * same Guid and stops the job.
+ * whether operation requests are sent or only reported as events. Terminate stops the job and
+ * unregisters with the same Guid.
  */
 using System;
 using System.Collections.Generic;
@@ -93,8 +93,8 @@ namespace Torrozo.Triton160.UI.Wcf
 
         public void Terminate()
         {
-            _event.UnRegister(_guid);
             _runJob.Stop();
+            _event.UnRegister(_guid);
         }
 
         private RD_TRIG trigger = new RD_TRIG();
@@ -134,7 +134,7 @@ namespace Torrozo.Triton160.UI.Wcf
                 else
                 {
                     message += "(";
-                    foreach (var v in args) message += v.ToString() + ",";
+                    foreach (var v in args) message += v + ",";
                     message += ")";
                 }
                 Singleton<Triton160UiSystem>.Instance.EV.Event(String.Format("未连接控制系统，无法操作{0}{1}", operationName, message), EventLevel.Info);

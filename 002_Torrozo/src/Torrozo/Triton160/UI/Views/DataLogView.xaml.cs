@@ -217,7 +217,7 @@ namespace Torrozo.Triton160.UI.Views
                 var lastDict = new Dictionary<DateTime, int>();
                 int titleNo = 0;
                 int cellsRow = 0;
-                foreach (var item in _viewModel.ProcessData)
+                foreach (var item in _viewModel.ProcessData ?? new List<Torrozo.Core.UI.ControlDataContext.HistoryDataItem>())
                 {
                     // Rows and columns are numbered in order of first appearance, not sorted. For
                     // samples (t1,A,1), (t1,B,2), (t2,A,3): t1 is row 1, t2 is row 2, A is column

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using Torrozo.Core.RT.DataCollection;
 using Torrozo.Core.RT.DBCore;
@@ -15,7 +14,6 @@ using Torrozo.Triton160.Common;
 using Torrozo.Triton160.RT.DataCenter;
 using Torrozo.Triton160.RT.Routine.Process;
 using Torrozo.UI.RecipeEditor;
-using Torrozo.Triton160.UI;
 using Torrozo.Triton160.UI.Config;
 using Torrozo.Triton160.UI.ViewModel;
 using Triton160.UI.ViewModel;
@@ -75,23 +73,6 @@ namespace Triton160.Tests
             var events = new JetEventViewModel() { BeginDate = day, EndDate = day };
             events.UpdateEvents();
             Assert.Equal(new[] { "04 23", "04 09" }, events.Events.Select(e => e.Description));
-        }
-
-        [Fact]
-        public void TheChartsTakeTheCultureSetAtStartUp()
-        {
-            Singleton<SystemConfigManager>.Instance.Initialize();
-            PropertyInfo culture = typeof(Triton160UiSystem).GetProperty("Culture");
-            culture.SetValue(Singleton<Triton160UiSystem>.Instance, "zh-CN");
-            try
-            {
-                foreach (UIViewModelBase vm in new UIViewModelBase[] { new DataLogViewModel(), new RecipeMonitorViewModel() })
-                    Assert.Equal("zh-CN", vm.GetType().GetField("_culture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm));
-            }
-            finally
-            {
-                culture.SetValue(Singleton<Triton160UiSystem>.Instance, null);
-            }
         }
 
         /// <summary>

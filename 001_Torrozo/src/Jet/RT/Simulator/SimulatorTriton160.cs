@@ -61,7 +61,7 @@ namespace Torrozo.Jet.RT.Simulator
 
             foreach (var force in Singleton<AiForce>.Instance.ForceValues)
             {
-                _bufferLocal.SetAI(force.Key,(float)force.Value);
+                _bufferLocal.SetAI(force.Key,force.Value);
             }
             // One exception ends the remaining steps for this cycle only; the job keeps running
             // because true is always returned.
@@ -269,7 +269,7 @@ namespace Torrozo.Jet.RT.Simulator
                 // Forward power rises by 18 per cycle up to 90% of the setpoint; reflected power
                 // rises by 2 per cycle up to 10%. For a setpoint of 300, forward tops out at 270
                 // after 15 cycles and reflected at 30.
-                double data = (double)18;
+                double data = 18;
                 double realForwardPower =  _bufferLocal.GetAI("AI_RF_forward_power_fb");
                 realForwardPower += data;
                 // Lowering the setpoint clamps the reading down at once, while raising it ramps up
@@ -278,7 +278,7 @@ namespace Torrozo.Jet.RT.Simulator
                     realForwardPower = power * 0.9;
                 _bufferLocal.SetAI("AI_RF_forward_power_fb", (float)realForwardPower);
 
-                data = (double)2;
+                data = 2;
 
                 double realReflectPower = _bufferLocal.GetAI("AI_RF_reflect_power_fb");
                 realReflectPower += data;

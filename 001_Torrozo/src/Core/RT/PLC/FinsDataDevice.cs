@@ -677,7 +677,7 @@ namespace Torrozo.Core.RT.PLC
         /// The message is discarded. The only effect is to clear _isOpened, so the next IsOpen
         /// check reports the device as closed.
         /// </summary>
-        private void RaiseException(string p)
+        private void RaiseException(string message)
         {
             _isOpened = false;
         }

@@ -248,7 +248,7 @@ namespace Torrozo.Core.RT.PLC
             finsHeade1[23] = Client[3];
             finsHeade1[24] = 0x00;
 
-            finsHeade1[25] = Convert.ToByte(0x15);
+            finsHeade1[25] = 0x15;
             // Command code 0101 is a memory area read; the write methods use 0102.
             finsHeade1[26] = 0x01;
             finsHeade1[27] = 0x01;
@@ -328,7 +328,7 @@ namespace Torrozo.Core.RT.PLC
             finsHeade1[23] = Client[3];
             finsHeade1[24] = 0x00;
 
-            finsHeade1[25] = Convert.ToByte(0x15);
+            finsHeade1[25] = 0x15;
             finsHeade1[26] = 0x01;
             finsHeade1[27] = 0x01;
 
@@ -412,7 +412,7 @@ namespace Torrozo.Core.RT.PLC
             finsHeader2[23] = Client[3];
             finsHeader2[24] = 0x00;
 
-            finsHeader2[25] = Convert.ToByte(0x15);
+            finsHeader2[25] = 0x15;
             finsHeader2[26] = 0x01;
             finsHeader2[27] = 0x02;
 
@@ -483,7 +483,7 @@ namespace Torrozo.Core.RT.PLC
             finsHeader2[23] = Client[3];
             finsHeader2[24] = 0x00;
 
-            finsHeader2[25] = Convert.ToByte(0x15);
+            finsHeader2[25] = 0x15;
             finsHeader2[26] = 0x01;
             finsHeader2[27] = 0x02;
 
@@ -566,7 +566,7 @@ namespace Torrozo.Core.RT.PLC
             finsHeader2[23] = Client[3];
             finsHeader2[24] = 0x00;
 
-            finsHeader2[25] = Convert.ToByte(0x15);
+            finsHeader2[25] = 0x15;
             finsHeader2[26] = 0x01;
             finsHeader2[27] = 0x02;
 

@@ -207,7 +207,7 @@ namespace Torrozo.Jet.RT.Simulator
 
         void MonitorFlowRamp()
         {
-            List<Tuple<string, string>> plcIODOPair = new List<Tuple<string, string>>()
+            List<Tuple<string, string>> plcAIAOPair = new List<Tuple<string, string>>()
             {
                 new Tuple<string, string>("AI_MFC1_real_flow__fb","AO_MFC1_flow_setpoint"),
                 new Tuple<string, string>("AI_MFC2_real_flow_fb","AO_MFC2_flow_setpoint"),
@@ -215,7 +215,7 @@ namespace Torrozo.Jet.RT.Simulator
                 new Tuple<string, string>("AI_MFC4_real_flow_fb","AO_MFC4_flow_setpoint"),
                 new Tuple<string, string>("AI_MFC5_real_flow_fb","AO_MFC5_flow_setpoint"),
             };
-            foreach (var kvp in plcIODOPair)
+            foreach (var kvp in plcAIAOPair)
             {
                 float flowSetPoint = 0;
                 float realValue = 0;

@@ -23,7 +23,7 @@ namespace Torrozo.RT
     /// </summary>
     public class RTEntity : Singleton<RTEntity>
     {
-        RouteManager rm = null;
+        RouteManager _routeManager = null;
 
         public RTEntity()
         {
@@ -36,8 +36,8 @@ namespace Torrozo.RT
         /// </summary>
         public bool Initialize()
         {
-            rm = Singleton<RouteManager>.Instance;
-            rm.Initialize();
+            _routeManager = Singleton<RouteManager>.Instance;
+            _routeManager.Initialize();
 
             RegisterMethod();
             Singleton<EventManager>.Instance.OnAlarmEvent += new Action<EventItem>(Instance_OnAlarmEvent);
@@ -75,15 +75,15 @@ namespace Torrozo.RT
         {
             // Every enum name is subscribed, so a new TritonOperation member reaches Invoke
             // without any further registration.
-            foreach (string fOperation in System.Enum.GetNames(typeof(TritonOperation)))
-                OP.Subscribe(fOperation, Invoke);
+            foreach (string operation in System.Enum.GetNames(typeof(TritonOperation)))
+                OP.Subscribe(operation, Invoke);
         }
 
         public void Terminate()
         {
-            if (rm != null)
+            if (_routeManager != null)
             {
-                rm.Terminate();
+                _routeManager.Terminate();
             }
         }
         #endregion
@@ -112,15 +112,15 @@ namespace Torrozo.RT
             else
             {
                 para += "(";
-                foreach (object _obj in args)
+                foreach (object arg in args)
                 {
-                    if (_obj == null)
+                    if (arg == null)
                     {
                         para += "NULL, ";
                     }
                     else
                     {
-                        para += _obj.ToString();
+                        para += arg.ToString();
                         para += ", ";
                     }
                 }

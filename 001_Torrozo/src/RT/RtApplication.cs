@@ -201,14 +201,14 @@ namespace Torrozo.RT
 
         #region Private Methods
         /// <summary>
-        /// The mutex is created already owned, so isNewN is false only when another process holds
+        /// The mutex is created already owned, so createdNew is false only when another process holds
         /// or has held the name.
         /// </summary>
         private void CheckAnotherInstanceRunning(string appName)
         {
-            bool isNewN;
-            _mutex = new Mutex(true, appName, out isNewN);
-            if (!isNewN)
+            bool createdNew;
+            _mutex = new Mutex(true, appName, out createdNew);
+            if (!createdNew)
             {
                 // if another instance is running， wait no more than 1000 milliseconds，then no permission to visit manager resource， we should close the new one
                 bool isGot = _mutex.WaitOne(1000);
@@ -234,9 +234,9 @@ namespace Torrozo.RT
         private void InitIconDisplay()
         {
             System.Windows.Forms.MenuItem menuLogin = new System.Windows.Forms.MenuItem(string.Format("Login {0} RT Server(&L)", ModuleName.Triton160), ConfirmLogin);
-            System.Windows.Forms.MenuItem menuItem = new System.Windows.Forms.MenuItem(string.Format("Exit {0} RT Server(&Q)", ModuleName.Triton160), ConfirmExit);
+            System.Windows.Forms.MenuItem menuExit = new System.Windows.Forms.MenuItem(string.Format("Exit {0} RT Server(&Q)", ModuleName.Triton160), ConfirmExit);
             _notifyIcon.Icon = Resources.logo;
-            _notifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu(new[] { menuLogin, menuItem });
+            _notifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu(new[] { menuLogin, menuExit });
             _notifyIcon.Visible = true;
             _notifyIcon.Text = string.Format("{0} RT Server", ModuleName.Triton160);
         }

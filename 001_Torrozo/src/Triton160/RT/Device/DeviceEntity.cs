@@ -13,8 +13,8 @@ namespace Torrozo.Triton160.RT.Device
         {
             // Fills each DeviceModel field with the device whose name matches the field name;
             // fields with no such device get whatever GetDevice returns for an unknown name.
-            var fileds = typeof(DeviceModel).GetFields();
-            foreach (var f in fileds)
+            var fields = typeof(DeviceModel).GetFields();
+            foreach (var f in fields)
             {
                 f.SetValue(null, GetDevice(f.Name));
             }

@@ -94,7 +94,7 @@ namespace Torrozo.Triton160.RT.Device
             },
             SubscriptionAttribute.FLAG.PubOnChange);
 
-            DEVICE.Register($"{Name}.{AITSignalTowerOperation.Reset}", cr);
+            DEVICE.Register($"{Name}.{AITSignalTowerOperation.Reset}", ClearBuzzer);
 
             return true;
         }
@@ -152,7 +152,7 @@ namespace Torrozo.Triton160.RT.Device
             // The system state is read fresh on every pass, so the tower follows state changes
             // within one monitor cycle.
             var pmState = (PMState)DATA.Poll(ModuleName.PM.ToString(), StateData.CurrentModuleState.ToString());
-            var values = DEVICE.GetDevice<IoValve>();
+            var valves = DEVICE.GetDevice<IoValve>();
 
             // Priority order: Error wins over RF or valve activity, which wins over the idle
             // yellow; only one branch sets the lights per pass.
@@ -161,11 +161,11 @@ namespace Torrozo.Triton160.RT.Device
                 Green = TowerLightStatus.Off;
                 Red = TowerLightStatus.On;
                 Yellow = TowerLightStatus.Off;
-                // Once the buzzer is cleared in Error it stays silent until Reset, or until cr
+                // Once the buzzer is cleared in Error it stays silent until Reset, or until ClearBuzzer
                 // runs outside Error and resets the flag.
                 Buzzer_Alarm = _buzzerCleared ? TowerLightStatus.Off : TowerLightStatus.On;
             }
-            else if (DeviceModel.Rf.IsRfOn || values.Exists((v) => v.Status))
+            else if (DeviceModel.Rf.IsRfOn || valves.Exists((v) => v.Status))
             {
                 Green = TowerLightStatus.On;
                 Red = TowerLightStatus.Off;
@@ -263,7 +263,7 @@ namespace Torrozo.Triton160.RT.Device
         /// Error; in other states the flag is reset to false, and the output written here is
         /// overwritten on the next Monitor pass.
         /// </summary>
-        private bool? cr(out string reason, int time, object[] param)
+        private bool? ClearBuzzer(out string reason, int time, object[] param)
         {
             reason = "";
             var pmState = (PMState)DATA.Poll(ModuleName.PM.ToString(), StateData.CurrentModuleState.ToString());

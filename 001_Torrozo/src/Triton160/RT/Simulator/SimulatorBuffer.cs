@@ -168,10 +168,10 @@ namespace Torrozo.Triton160.RT.Simulator
         }
         public byte GetDO(string doName)
         {
-            var di = FindDO(doName);
-            if (di != null)
+            var channel = FindDO(doName);
+            if (channel != null)
             {
-                return _output.DO[di.Item2];
+                return _output.DO[channel.Item2];
             }
             return 0;
         }

@@ -80,7 +80,7 @@ namespace Torrozo.Triton160.RT.Device
             // green.
             DATA.Subscribe($"Device.{ModuleName.System}.{Name}", () =>
             {
-                AITSignalTowerData data = new AITSignalTowerData()
+                return new AITSignalTowerData()
                 {
                     DeviceName = Name,
                     DeviceSchematicId = DeviceID,
@@ -90,7 +90,6 @@ namespace Torrozo.Triton160.RT.Device
                     IsRedLightOn = IsRedOn,
                     IsYellowLightOn = IsYellowOn
                 };
-                return data;
             },
             SubscriptionAttribute.FLAG.PubOnChange);
 

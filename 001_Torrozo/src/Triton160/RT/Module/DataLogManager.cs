@@ -174,8 +174,7 @@ namespace Torrozo.Triton160.RT.Module
                         HistoryDataItem item = new HistoryDataItem();
                         if (j == 0)// timestamp
                         {
-                            long longIinternalTimeStamp = (long)dr[j];
-                            timestamp = new DateTime(longIinternalTimeStamp);
+                            timestamp = new DateTime((long)dr[j]);
                         }
                         else
                         {

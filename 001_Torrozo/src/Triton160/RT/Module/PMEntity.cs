@@ -387,15 +387,13 @@ namespace Torrozo.Triton160.RT.Module
 
             OP.Subscribe("CarrierLoad", (cmd, args) =>
             {
-                SerializableDictionary<string, string> sparam = new SerializableDictionary<string, string>();
-                EV.Notify(EventCarrierLoaded, sparam);
+                EV.Notify(EventCarrierLoaded, new SerializableDictionary<string, string>());
                 return true;
             });
 
             OP.Subscribe("CarrierUnload", (cmd, args) =>
             {
-                SerializableDictionary<string, string> sparam = new SerializableDictionary<string, string>();
-                EV.Notify(EventCarrierUnloaded, sparam);
+                EV.Notify(EventCarrierUnloaded, new SerializableDictionary<string, string>());
                 return true;
             });
         }

@@ -332,26 +332,26 @@ namespace Torrozo.Triton160.RT.Module
             DATA.Subscribe("EquipmentMode", () =>
             {
                 // 0 means auto and 1 means manual.
-                return IsAutoMode ? 0 : 1;
+                return IsAutoMode ? (int)EnumEquipmentMode.Auto : (int)EnumEquipmentMode.Manual;
             });
 
             DATA.Subscribe("EquipmentStatus", () =>
             {
                 // Maps the state to a host status: 0 is Init, 1 is Idle, 2 is busy and 3 is Error.
-                int eState = 0;
+                int eState = (int)EnumEquipmentStatus.Uninit;
                 switch ((PMState)(fsm.State))
                 {
                     case PMState.Error:
-                        eState = 3;
+                        eState = (int)EnumEquipmentStatus.Error;
                         break;
                     case PMState.Init:
-                        eState = 0;
+                        eState = (int)EnumEquipmentStatus.Uninit;
                         break;
                     case PMState.Idle:
-                        eState = 1;
+                        eState = (int)EnumEquipmentStatus.Idle;
                         break;
                     default:
-                        eState = 2;
+                        eState = (int)EnumEquipmentStatus.Running;
                         break;
                 }
 

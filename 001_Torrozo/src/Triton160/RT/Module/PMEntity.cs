@@ -56,10 +56,9 @@ namespace Torrozo.Triton160.RT.Module
             // lot-finished event is owed.
             get { return fsm.State == (int)PMState.RunRecipe || fsm.State == (int)PMState.Process || fsm.State == (int)PMState.PreProcess || fsm.State == (int)PMState.PostProcess; }
         }
-        public bool IsRunRecipe
+        public bool IsProcessRunning
         {
-            // Despite the name, this is true only in Process, not in RunRecipe, PreProcess or
-            // PostProcess.
+            // True only in Process, not in RunRecipe, PreProcess or PostProcess.
             get { return fsm.State == (int)PMState.Process; }
         }
 

@@ -583,7 +583,6 @@ namespace Torrozo.Triton160.RT.Module
         private int _preEquipmentState;
         public void ToggleChamberStatus()
         {
-            string strStatus = string.Empty;
         }
 
         public void Default()

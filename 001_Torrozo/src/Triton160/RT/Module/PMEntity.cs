@@ -56,10 +56,9 @@ namespace Torrozo.Triton160.RT.Module
             // lot-finished event is owed.
             get { return fsm.State == (int)PMState.RunRecipe || fsm.State == (int)PMState.Process || fsm.State == (int)PMState.PreProcess || fsm.State == (int)PMState.PostProcess; }
         }
-        public bool IsRunRecipe
+        public bool IsProcessRunning
         {
-            // Despite the name, this is true only in Process, not in RunRecipe, PreProcess or
-            // PostProcess.
+            // True only in Process, not in RunRecipe, PreProcess or PostProcess.
             get { return fsm.State == (int)PMState.Process; }
         }
 
@@ -332,26 +331,26 @@ namespace Torrozo.Triton160.RT.Module
             DATA.Subscribe("EquipmentMode", () =>
             {
                 // 0 means auto and 1 means manual.
-                return IsAutoMode ? 0 : 1;
+                return IsAutoMode ? (int)EnumEquipmentMode.Auto : (int)EnumEquipmentMode.Manual;
             });
 
             DATA.Subscribe("EquipmentStatus", () =>
             {
                 // Maps the state to a host status: 0 is Init, 1 is Idle, 2 is busy and 3 is Error.
-                int eState = 0;
+                int eState = (int)EnumEquipmentStatus.Uninit;
                 switch ((PMState)(fsm.State))
                 {
                     case PMState.Error:
-                        eState = 3;
+                        eState = (int)EnumEquipmentStatus.Error;
                         break;
                     case PMState.Init:
-                        eState = 0;
+                        eState = (int)EnumEquipmentStatus.Uninit;
                         break;
                     case PMState.Idle:
-                        eState = 1;
+                        eState = (int)EnumEquipmentStatus.Idle;
                         break;
                     default:
-                        eState = 2;
+                        eState = (int)EnumEquipmentStatus.Running;
                         break;
                 }
 
@@ -387,15 +386,13 @@ namespace Torrozo.Triton160.RT.Module
 
             OP.Subscribe("CarrierLoad", (cmd, args) =>
             {
-                SerializableDictionary<string, string> sparam = new SerializableDictionary<string, string>();
-                EV.Notify(EventCarrierLoaded, sparam);
+                EV.Notify(EventCarrierLoaded, new SerializableDictionary<string, string>());
                 return true;
             });
 
             OP.Subscribe("CarrierUnload", (cmd, args) =>
             {
-                SerializableDictionary<string, string> sparam = new SerializableDictionary<string, string>();
-                EV.Notify(EventCarrierUnloaded, sparam);
+                EV.Notify(EventCarrierUnloaded, new SerializableDictionary<string, string>());
                 return true;
             });
         }
@@ -586,7 +583,6 @@ namespace Torrozo.Triton160.RT.Module
         private int _preEquipmentState;
         public void ToggleChamberStatus()
         {
-            string strStatus = string.Empty;
         }
 
         public void Default()

@@ -402,7 +402,7 @@ namespace Torrozo.Triton160.RT.Routine
                 return true;
             }, () =>
             {
-                return new bool?(valve==null||(valve!=null&&valve.Status));
+                return valve==null||(valve!=null&&valve.Status);
             }, time * 1000);
             if (result.Item1)
             {
@@ -479,7 +479,7 @@ namespace Torrozo.Triton160.RT.Routine
             }, () =>
             {
                 // A null valve counts as closed.
-                return new bool?(valve == null || (valve != null && !valve.Status));
+                return valve == null || (valve != null && !valve.Status);
             }, time * 1000);
             if (result.Item1)
             {
@@ -872,7 +872,7 @@ namespace Torrozo.Triton160.RT.Routine
                 return true;
             }, () =>
             {
-                return new bool?(di.Value == value);
+                return di.Value == value;
             }, time * 1000);
             if (result.Item1)
             {
@@ -1407,7 +1407,7 @@ namespace Torrozo.Triton160.RT.Routine
                     return false;
                 }
                 return true;
-            }, () => new bool?(true), 0);
+            }, () => true, 0);
             if (result.Item1)
             {
                 if (result.Item2 == Core.RT.Routine.Result.FAIL)

@@ -304,10 +304,10 @@ namespace Torrozo.Triton160.RT.Routine
                 DeviceModel.MfcGas4, 
                 DeviceModel.MfcGas5
             };
-                foreach (var t in mfcs)
+                foreach (var mfc in mfcs)
                 {
-                    if (t != null)
-                        t.Ramp(0.0, 0);
+                    if (mfc != null)
+                        mfc.Ramp(0.0, 0);
                 }
 
                 return true;
@@ -321,11 +321,11 @@ namespace Torrozo.Triton160.RT.Routine
                 DeviceModel.MfcGas4, 
                 DeviceModel.MfcGas5
             };
-                foreach (var t in mfcs)
+                foreach (var mfc in mfcs)
                 {
-                    if (t != null)
+                    if (mfc != null)
                     {
-                        if (t.FeedBack > 1.0)
+                        if (mfc.FeedBack > 1.0)
                             return false;
                     }
                 }
@@ -955,10 +955,10 @@ namespace Torrozo.Triton160.RT.Routine
                 DeviceModel.MfcGas4, 
                 DeviceModel.MfcGas5
             };
-            foreach (var t in mfcs)
+            foreach (var mfc in mfcs)
             {
-                if (t != null)
-                    t.Ramp(0.0, 0);
+                if (mfc != null)
+                    mfc.Ramp(0.0, 0);
             }
 
             foreach (var valve in _valvesForPumping)

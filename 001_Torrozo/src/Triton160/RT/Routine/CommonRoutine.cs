@@ -613,21 +613,21 @@ namespace Torrozo.Triton160.RT.Routine
             }
         }
 
-        public void OpenMFC(int id, string name, IoMfc[] valves, int time, Action<string> notify, Action<string> error)
+        public void OpenMFC(int id, string name, IoMfc[] mfcs, int time, Action<string> notify, Action<string> error)
         {
             var result = ExecuteAndWait(id, () =>
             {
                 notify(string.Format("Open {0}", name));
                 string reason = string.Empty;
-                foreach (var valve in valves)
+                foreach (var mfc in mfcs)
                 {
-                    error(string.Format("{0} Can Not Be Open", valve.Name));
+                    error(string.Format("{0} Can Not Be Open", mfc.Name));
                     return false;
                 }
                 return true;
             }, () =>
             {
-                foreach (var valve in valves)
+                foreach (var mfc in mfcs)
                 {
                     return false;
                 }
@@ -641,9 +641,9 @@ namespace Torrozo.Triton160.RT.Routine
                 }
                 if (result.Item2 == Core.RT.Routine.Result.TIMEOUT)
                 {
-                    foreach (var valve in valves)
+                    foreach (var mfc in mfcs)
                     {
-                        error(string.Format("{0} Can Not Be Open", valve.Name));
+                        error(string.Format("{0} Can Not Be Open", mfc.Name));
                     }
                     throw new Core.RT.Routine.RoutineFaildException();
                 }

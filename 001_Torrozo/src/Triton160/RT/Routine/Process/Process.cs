@@ -288,10 +288,9 @@ namespace Torrozo.Triton160.RT.Routine.Process
         {            
             if (DeviceModel.PressureControl != null)
             {
-                var pressure = DeviceModel.PressureControl;
                 // Pressure tolerance checking is on only while at least one MFC set point is above
                 // 0.001, so a no-gas step does not raise pressure tolerance alarms.
-                pressure.EnableTolerance = DeviceModel.MfcGas1 != null && DeviceModel.MfcGas1.SetPoint > 0.001 ||
+                DeviceModel.PressureControl.EnableTolerance = DeviceModel.MfcGas1 != null && DeviceModel.MfcGas1.SetPoint > 0.001 ||
                     DeviceModel.MfcGas2 != null && DeviceModel.MfcGas2.SetPoint > 0.001 ||
                     DeviceModel.MfcGas3 != null && DeviceModel.MfcGas3.SetPoint > 0.001 ||
                     DeviceModel.MfcGas4 != null && DeviceModel.MfcGas4.SetPoint > 0.001 ||

@@ -526,16 +526,16 @@ namespace Torrozo.Triton160.RT.Routine.Process
                     XmlElement xe = steps[stepNum] as XmlElement;
                     // new step total time
                     // 当前总时间 + 暂停时间
-                    var orgTotalTime = CurStepTotalTime + PausedTime;
-                    if (orgTotalTime < 0)
-                        orgTotalTime = 0;
-                    TimeSpan ts2 = new TimeSpan(0, 0, 0, 0, (int)orgTotalTime);
-                    string orgTotalTimeStr = string.Format("{0}:{1}:{2}",
+                    var newTotalTime = CurStepTotalTime + PausedTime;
+                    if (newTotalTime < 0)
+                        newTotalTime = 0;
+                    TimeSpan ts2 = new TimeSpan(0, 0, 0, 0, (int)newTotalTime);
+                    string newTotalTimeStr = string.Format("{0}:{1}:{2}",
                         ((int)ts2.TotalHours).ToString("00"),
                         ts2.Minutes.ToString("00"),
                         ts2.Seconds.ToString("00"));
-                    xe.SetAttribute("Time", orgTotalTimeStr);
-                    LOG.Write(string.Format("执行Resume命令，将当前第{0}步时间修改为{1}", stepNum, orgTotalTimeStr));
+                    xe.SetAttribute("Time", newTotalTimeStr);
+                    LOG.Write(string.Format("执行Resume命令，将当前第{0}步时间修改为{1}", stepNum, newTotalTimeStr));
                     // UpdateRecipe replaces the step list and the running name. CurStepNum is left
                     // as is, so the new content must keep the same step order.
                     UpdateRecipe(doc.OuterXml); // 更新程序
@@ -609,16 +609,16 @@ namespace Torrozo.Triton160.RT.Routine.Process
                     XmlElement xe = steps[stepNum] as XmlElement;
                     // new step total time
                     // 当前总时间 - 剩余时间
-                    var orgTotalTime = CurStepTotalTime - CurStepLeftTime;
-                    if (orgTotalTime < 0)
-                        orgTotalTime = 0;
-                    TimeSpan ts2 = new TimeSpan(0, 0, 0, 0, (int)orgTotalTime);
-                    string orgTotalTimeStr = string.Format("{0}:{1}:{2}",
+                    var newTotalTime = CurStepTotalTime - CurStepLeftTime;
+                    if (newTotalTime < 0)
+                        newTotalTime = 0;
+                    TimeSpan ts2 = new TimeSpan(0, 0, 0, 0, (int)newTotalTime);
+                    string newTotalTimeStr = string.Format("{0}:{1}:{2}",
                         ((int)ts2.TotalHours).ToString("00"),
                         ts2.Minutes.ToString("00"),
                         ts2.Seconds.ToString("00"));
-                    xe.SetAttribute("Time", orgTotalTimeStr);
-                    LOG.Write(string.Format("step skipped，step {0} time changed to {1}", stepNum, orgTotalTimeStr));
+                    xe.SetAttribute("Time", newTotalTimeStr);
+                    LOG.Write(string.Format("step skipped，step {0} time changed to {1}", stepNum, newTotalTimeStr));
                     UpdateRecipe(doc.OuterXml); // 更新程序
                 }
             }

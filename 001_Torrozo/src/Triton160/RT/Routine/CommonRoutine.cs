@@ -304,10 +304,10 @@ namespace Torrozo.Triton160.RT.Routine
                 DeviceModel.MfcGas4, 
                 DeviceModel.MfcGas5
             };
-                foreach (var t in mfcs)
+                foreach (var mfc in mfcs)
                 {
-                    if (t != null)
-                        t.Ramp(0.0, 0);
+                    if (mfc != null)
+                        mfc.Ramp(0.0, 0);
                 }
 
                 return true;
@@ -321,11 +321,11 @@ namespace Torrozo.Triton160.RT.Routine
                 DeviceModel.MfcGas4, 
                 DeviceModel.MfcGas5
             };
-                foreach (var t in mfcs)
+                foreach (var mfc in mfcs)
                 {
-                    if (t != null)
+                    if (mfc != null)
                     {
-                        if (t.FeedBack > 1.0)
+                        if (mfc.FeedBack > 1.0)
                             return false;
                     }
                 }
@@ -402,7 +402,7 @@ namespace Torrozo.Triton160.RT.Routine
                 return true;
             }, () =>
             {
-                return new bool?(valve==null||(valve!=null&&valve.Status));
+                return valve==null||(valve!=null&&valve.Status);
             }, time * 1000);
             if (result.Item1)
             {
@@ -479,7 +479,7 @@ namespace Torrozo.Triton160.RT.Routine
             }, () =>
             {
                 // A null valve counts as closed.
-                return new bool?(valve == null || (valve != null && !valve.Status));
+                return valve == null || (valve != null && !valve.Status);
             }, time * 1000);
             if (result.Item1)
             {
@@ -613,21 +613,21 @@ namespace Torrozo.Triton160.RT.Routine
             }
         }
 
-        public void OpenMFC(int id, string name, IoMfc[] valves, int time, Action<string> notify, Action<string> error)
+        public void OpenMFC(int id, string name, IoMfc[] mfcs, int time, Action<string> notify, Action<string> error)
         {
             var result = ExecuteAndWait(id, () =>
             {
                 notify(string.Format("Open {0}", name));
                 string reason = string.Empty;
-                foreach (var valve in valves)
+                foreach (var mfc in mfcs)
                 {
-                    error(string.Format("{0} Can Not Be Open", valve.Name));
+                    error(string.Format("{0} Can Not Be Open", mfc.Name));
                     return false;
                 }
                 return true;
             }, () =>
             {
-                foreach (var valve in valves)
+                foreach (var mfc in mfcs)
                 {
                     return false;
                 }
@@ -641,9 +641,9 @@ namespace Torrozo.Triton160.RT.Routine
                 }
                 if (result.Item2 == Core.RT.Routine.Result.TIMEOUT)
                 {
-                    foreach (var valve in valves)
+                    foreach (var mfc in mfcs)
                     {
-                        error(string.Format("{0} Can Not Be Open", valve.Name));
+                        error(string.Format("{0} Can Not Be Open", mfc.Name));
                     }
                     throw new Core.RT.Routine.RoutineFaildException();
                 }
@@ -872,7 +872,7 @@ namespace Torrozo.Triton160.RT.Routine
                 return true;
             }, () =>
             {
-                return new bool?(di.Value == value);
+                return di.Value == value;
             }, time * 1000);
             if (result.Item1)
             {
@@ -955,10 +955,10 @@ namespace Torrozo.Triton160.RT.Routine
                 DeviceModel.MfcGas4, 
                 DeviceModel.MfcGas5
             };
-            foreach (var t in mfcs)
+            foreach (var mfc in mfcs)
             {
-                if (t != null)
-                    t.Ramp(0.0, 0);
+                if (mfc != null)
+                    mfc.Ramp(0.0, 0);
             }
 
             foreach (var valve in _valvesForPumping)
@@ -1407,7 +1407,7 @@ namespace Torrozo.Triton160.RT.Routine
                     return false;
                 }
                 return true;
-            }, () => new bool?(true), 0);
+            }, () => true, 0);
             if (result.Item1)
             {
                 if (result.Item2 == Core.RT.Routine.Result.FAIL)

@@ -34,8 +34,8 @@ namespace Torrozo.Triton160.UI.ViewModel
         /// </summary>
         public void InvokePropertyChanged()
         {
-            System.Reflection.PropertyInfo[] propertys = this.GetType().GetProperties();
-            foreach (var item in propertys)
+            System.Reflection.PropertyInfo[] properties = this.GetType().GetProperties();
+            foreach (var item in properties)
             {
                 this.InvokePropertyChanged(item.Name);
                 if (item.PropertyType == typeof(ICommand))
@@ -48,9 +48,9 @@ namespace Torrozo.Triton160.UI.ViewModel
 
             // Fields get the same treatment as properties, so public fields added to the class are
             // refreshed too.
-            System.Reflection.FieldInfo[] feilds = this.GetType().GetFields();
+            System.Reflection.FieldInfo[] fields = this.GetType().GetFields();
 
-            foreach (var item in feilds)
+            foreach (var item in fields)
             {
                 this.InvokePropertyChanged(item.Name);
                 if (item.FieldType == typeof(ICommand))

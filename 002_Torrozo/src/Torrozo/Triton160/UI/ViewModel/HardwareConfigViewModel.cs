@@ -91,14 +91,14 @@ namespace Torrozo.Triton160.UI.ViewModel
                 {
                     if (scValueProperty.Name == items[1])
                     {
-                        object obj = scValueProperty.GetValue(this.ConfigSetPoint, null);
+                        object group = scValueProperty.GetValue(this.ConfigSetPoint, null);
 
-                        PropertyInfo[] objProperties = obj.GetType().GetProperties();
-                        foreach (PropertyInfo objProperty in objProperties)
+                        PropertyInfo[] groupProperties = group.GetType().GetProperties();
+                        foreach (PropertyInfo groupProperty in groupProperties)
                         {
-                            if (objProperty.Name == items[2])
+                            if (groupProperty.Name == items[2])
                             {
-                                setPointValue = objProperty.GetValue(obj, null);
+                                setPointValue = groupProperty.GetValue(group, null);
                                 Singleton<Triton160UiSystem>.Instance.WCF.InvokeService_DoOperation(TritonOperation.SCCommand.ToString(), key, setPointValue);
                                 // Both loops stop at the first name match. An entry whose names
                                 // match no property sends nothing and logs nothing.
@@ -143,8 +143,8 @@ namespace Torrozo.Triton160.UI.ViewModel
                 string propertyName = "Device.System." + TritonDevice.StatisticsRfOnTime;
                 if (data.ContainsKey(propertyName))
                 {
-                    AITStatisticsData aITStatistics = data[propertyName] as AITStatisticsData;
-                    if (aITStatistics != null)
+                    AITStatisticsData statistics = data[propertyName] as AITStatisticsData;
+                    if (statistics != null)
                         base.InvokePropertyChanged("RfStatisticsPMIntervalSetPoint");
                 }
             }
@@ -154,8 +154,8 @@ namespace Torrozo.Triton160.UI.ViewModel
                 string propertyName = "Device.System." + TritonDevice.StatisticsPumpOnTime;
                 if (data.ContainsKey(propertyName))
                 {
-                    AITStatisticsData aITStatistics = data[propertyName] as AITStatisticsData;
-                    if (aITStatistics != null)
+                    AITStatisticsData statistics = data[propertyName] as AITStatisticsData;
+                    if (statistics != null)
                         base.InvokePropertyChanged("PumpStatisticsPMIntervalSetPoint");
                 }
             }

@@ -66,8 +66,7 @@ namespace Torrozo.Triton160.UI.ViewModel
         /// </summary>
         private void SetConfig(object param)
         {
-            string cfgSetPoints = param.ToString();
-            string[] cfgSetPointList = cfgSetPoints.Split(new char[] { ';' });
+            string[] cfgSetPointList = param.ToString().Split(new char[] { ';' });
             foreach (string cfgSetPoint in cfgSetPointList)
             {
                 // Empty entries, such as the one a trailing semicolon leaves, are skipped without

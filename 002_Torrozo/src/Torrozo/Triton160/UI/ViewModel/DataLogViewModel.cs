@@ -36,9 +36,9 @@ namespace Torrozo.Triton160.UI.ViewModel
                 /// Starts at the culture set at start-up and follows CultureChanged.
                 /// </summary>
                 private string _culture = Singleton<Triton160UiSystem>.Instance.Culture;
-        private void CultureChanged(string s)
+        private void CultureChanged(string culture)
         { 
-            _culture = s;
+            _culture = culture;
         }
 
         public void UpdateRecipeList(DateTime from, DateTime to)
@@ -73,9 +73,9 @@ namespace Torrozo.Triton160.UI.ViewModel
                 // thread before the query below uses keys.
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    Dictionary<string, Tuple<string, string, bool>> d = GetDataElements(_culture);                                        
-                    keys = d.Keys.ToList();
-                    ProcessChartData.UpdateColumns(d);
+                    Dictionary<string, Tuple<string, string, bool>> items = GetDataElements(_culture);                                        
+                    keys = items.Keys.ToList();
+                    ProcessChartData.UpdateColumns(items);
                 }));
                 // The history query runs on the calling thread, between the two UI-thread steps.
                 ProcessData = Singleton<Triton160UiSystem>.Instance.WCF.Query.GetHistoryData(keys, dataLog.RecipeRunGuid);

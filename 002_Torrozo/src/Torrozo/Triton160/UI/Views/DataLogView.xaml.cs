@@ -210,33 +210,33 @@ namespace Torrozo.Triton160.UI.Views
                 var workbook = new Workbook();
                 var worksheet = new Worksheet(log.DataLogName);
 
-                // Builds a pivot. dict maps each dbName to its column, counting from 1, and
-                // lastDict maps each timestamp to its row, counting from 1. Row 0 holds the names,
+                // Builds a pivot. columnOfName maps each dbName to its column, counting from 1, and
+                // rowOfTime maps each timestamp to its row, counting from 1. Row 0 holds the names,
                 // column 0 the timestamps, and cell 0,0 stays empty.
-                Dictionary<string, int> dict = new Dictionary<string, int>();
-                var lastDict = new Dictionary<DateTime, int>();
-                int titleNo = 0;
-                int cellsRow = 0;
+                Dictionary<string, int> columnOfName = new Dictionary<string, int>();
+                var rowOfTime = new Dictionary<DateTime, int>();
+                int lastColumn = 0;
+                int lastRow = 0;
                 foreach (var item in _viewModel.ProcessData ?? new List<Torrozo.Core.UI.ControlDataContext.HistoryDataItem>())
                 {
                     // Rows and columns are numbered in order of first appearance, not sorted. For
                     // samples (t1,A,1), (t1,B,2), (t2,A,3): t1 is row 1, t2 is row 2, A is column
                     // 1 and B is column 2, giving cells [1,1]=1, [1,2]=2, [2,1]=3 and an empty
                     // [2,2].
-                    if (!lastDict.ContainsKey(item.dateTime))
+                    if (!rowOfTime.ContainsKey(item.dateTime))
                     {
-                        cellsRow++;
-                        lastDict[item.dateTime] = cellsRow;
-                        worksheet.Cells[cellsRow, 0] = new Cell(item.dateTime);
+                        lastRow++;
+                        rowOfTime[item.dateTime] = lastRow;
+                        worksheet.Cells[lastRow, 0] = new Cell(item.dateTime);
                     }
-                     if (!dict.ContainsKey(item.dbName))
+                     if (!columnOfName.ContainsKey(item.dbName))
                     {
-                        titleNo++;
-                        dict[item.dbName] = titleNo;
-                        worksheet.Cells[0, titleNo] = new Cell(item.dbName);
+                        lastColumn++;
+                        columnOfName[item.dbName] = lastColumn;
+                        worksheet.Cells[0, lastColumn] = new Cell(item.dbName);
                     }
                     // A repeated timestamp and name pair overwrites the earlier value.
-                    worksheet.Cells[lastDict[item.dateTime], dict[item.dbName]] = new Cell(item.value);
+                    worksheet.Cells[rowOfTime[item.dateTime], columnOfName[item.dbName]] = new Cell(item.value);
                 }
 
                 workbook.Worksheets.Add(worksheet);

@@ -152,9 +152,8 @@ namespace Torrozo.Triton160.UI.Views
             // The default name is LotList plus the begin date as yyyyMMdd, and the same date
             // string names the sheet.
             dlg.FileName = string.Format("LotList{0}", BeginTime.ToString("yyyyMMdd"));
-            bool? result = dlg.ShowDialog();
 
-            if (result == true)
+            if (dlg.ShowDialog() == true)
             {
                 // Any existing file at the chosen path is deleted before the workbook is written.
                 if (System.IO.File.Exists(dlg.FileName))
@@ -200,8 +199,7 @@ namespace Torrozo.Triton160.UI.Views
             dlg.DefaultExt = ".xls"; // Default file extension
             dlg.Filter = "数据表格文件|*.xls";
             dlg.FileName = string.Format("{0}", log.DataLogName);
-            bool? result = dlg.ShowDialog();
-            if (result == true)
+            if (dlg.ShowDialog() == true)
             {
                 if (System.IO.File.Exists(dlg.FileName))
                 {

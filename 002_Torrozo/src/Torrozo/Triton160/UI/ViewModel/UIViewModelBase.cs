@@ -75,17 +75,17 @@ namespace Torrozo.Triton160.UI.ViewModel
 
         public Dictionary<string, Tuple<string, string, bool>> GetDataElements(string culture)
         {
-            Dictionary<string, Tuple<string, string, bool>> desDataItems = new Dictionary<string, Tuple<string, string, bool>>();
+            Dictionary<string, Tuple<string, string, bool>> localizedItems = new Dictionary<string, Tuple<string, string, bool>>();
             var dataItems = GetDataElements();
 
             foreach (var item in dataItems)
             {
-                desDataItems.Add(item.Key, Tuple.Create(item.Value.Item1,
+                localizedItems.Add(item.Key, Tuple.Create(item.Value.Item1,
                                 culture == "zh-CN" ? item.Value.Item3 : item.Value.Item2,
                                 item.Value.Item4));
             }
 
-            return desDataItems;
+            return localizedItems;
         }
 
         public Dictionary<string, Tuple<string, string, string, bool>> GetDataElements()
@@ -131,18 +131,18 @@ namespace Torrozo.Triton160.UI.ViewModel
         }
 
         private void UpdateGasItem(bool enable, string display, string id, string key,
-            Dictionary<string, Tuple<string, string, string, bool>> dicItems)
+            Dictionary<string, Tuple<string, string, string, bool>> items)
         {
-            if (enable && dicItems.ContainsKey(key))
+            if (enable && items.ContainsKey(key))
             {
-                dicItems[key] = Tuple.Create(key,
-                    dicItems[key].Item2.Replace(id, display),
-                    dicItems[key].Item3.Replace(id, display),
-                    dicItems[key].Item4);
+                items[key] = Tuple.Create(key,
+                    items[key].Item2.Replace(id, display),
+                    items[key].Item3.Replace(id, display),
+                    items[key].Item4);
             }
             else
             {
-                dicItems.Remove(key);
+                items.Remove(key);
             }
         }
     }

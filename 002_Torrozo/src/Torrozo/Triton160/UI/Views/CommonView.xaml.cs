@@ -52,34 +52,34 @@ namespace Torrozo.Triton160.UI.Views
             Singleton<Triton160UiSystem>.Instance.EV.OnEvent += EV_OnEvent;
         }
 
-        private void EV_OnEvent(EventItem obj)
+        private void EV_OnEvent(EventItem item)
         {
             // AutoExit and SWAlarm events, and any type not listed, produce no output here.
-            switch (obj.Type)
+            switch (item.Type)
             {
                 case EventType.Log:
-                    LogEvent(obj);
+                    LogEvent(item);
                     break;
                 case EventType.Dialog:
-                    PopDialog(obj);
+                    PopDialog(item);
                     break;
                 case EventType.AutoExit:
                     break;
                 case EventType.SWAlarm:
                     break;
                 case EventType.Msg:
-                    PopUIMessage(obj);
+                    PopUIMessage(item);
                     break;
             }
         }
 
-        private void PopUIMessage(EventItem obj)
+        private void PopUIMessage(EventItem item)
         {
             // Invoke runs synchronously, so the event source waits until the message is set and
             // the balloon is shown.
             this.Dispatcher.Invoke(new Action(() =>
             {
-                _balloonControl.SetMessage(MessageType.Custom, obj.Description);
+                _balloonControl.SetMessage(MessageType.Custom, item.Description);
                 ShowNotifyIcon(2000);
             }));
         }
@@ -117,21 +117,21 @@ namespace Torrozo.Triton160.UI.Views
 
         }
 
-        private void LogEvent(EventItem obj)
+        private void LogEvent(EventItem item)
         {
-            if (obj.Type != EventType.Log)
+            if (item.Type != EventType.Log)
                 return;
             comboEvent.Dispatcher.Invoke(new Action(() =>
             {
                 // Any culture other than en-US takes the Chinese text, and an empty localized text
                 // falls back to Description. For example, time 14:03:07.250, Id 12 and the text
                 // Pump on give "14:03:07.250 [0012]Pump on".
-                string description = Singleton<Triton160UiSystem>.Instance.Culture == "en-US" ? obj.GlobalDescription_en : obj.GlobalDescription_zh;
-                if (string.IsNullOrEmpty(description)) description = obj.Description;
-                string text = string.Format("{0} [{1}]{2}", obj.OccuringTime.ToString("HH:mm:ss.fff"), obj.Id.ToString("0000"), description);
+                string description = Singleton<Triton160UiSystem>.Instance.Culture == "en-US" ? item.GlobalDescription_en : item.GlobalDescription_zh;
+                if (string.IsNullOrEmpty(description)) description = item.Description;
+                string text = string.Format("{0} [{1}]{2}", item.OccuringTime.ToString("HH:mm:ss.fff"), item.Id.ToString("0000"), description);
                 ComboBoxItem cbi = new ComboBoxItem() { Content = text, ToolTip = text };
                 Brush brush = Brushes.White;
-                switch (obj.Level)
+                switch (item.Level)
                 {
                     case EventLevel.Error:
                         brush = Brushes.Pink;

@@ -85,10 +85,10 @@ namespace Torrozo.Triton160.UI.Wcf
             Register();
         }
 
-        void EventService_OnEvent(EventItem obj)
+        void EventService_OnEvent(EventItem item)
         {
             // The event reaches screens only when the UI event pump next drains the queue.
-            Singleton<Triton160UiSystem>.Instance.EV.Event(obj);
+            Singleton<Triton160UiSystem>.Instance.EV.Event(item);
         }
 
         public void Terminate()

@@ -20,10 +20,10 @@ namespace Torrozo.Triton160.UI.Views
             InitializeComponent();
             DataContext = new Torrozo.Triton160.UI.ViewModel.RecipeMonitorViewModel();
             (DataContext as Torrozo.Core.UI.MVVM.TimerViewModelBase).EnableTimer(true);
-            IsVisibleChanged += ProcessView_IsVisibleChanged;
+            IsVisibleChanged += RecipeMonitorView_IsVisibleChanged;
         }
 
-        private void ProcessView_IsVisibleChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
+        private void RecipeMonitorView_IsVisibleChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
         }
 

@@ -42,10 +42,10 @@ namespace Torrozo.Triton160.UI.Views.Hz
 
             // The name is assigned just before the permission lookup on this view.
             this.Name = "overview";
-            ViewPermission userPermis = this.GetPermission();
+            ViewPermission permission = this.GetPermission();
             // Only ReadOnly disables controls, while Full and any other value leave them enabled.
             // IsFullControlPermission is true for Full alone.
-            switch (userPermis)
+            switch (permission)
             {
                 case ViewPermission.Full:
                     break;
@@ -56,7 +56,7 @@ namespace Torrozo.Triton160.UI.Views.Hz
                 default:
                     break;
             }
-            vm.IsFullControlPermission = userPermis == ViewPermission.Full;
+            vm.IsFullControlPermission = permission == ViewPermission.Full;
         }
 
         void OverviewView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)

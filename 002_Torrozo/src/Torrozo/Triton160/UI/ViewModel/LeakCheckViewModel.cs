@@ -177,8 +177,8 @@ namespace Torrozo.Triton160.UI.ViewModel
 
         protected override void InvokeBeforeUpdateProperty(Dictionary<string, object> data)
         {
-            // CLK follows IsLeakCheck on every update. Going by the standard F_TRIG meaning, Q is
-            // true only on the one update where a running leak check stops.
+            // CLK follows IsLeakCheck on every update, so Q is true only on the one update where
+            // a running leak check stops.
             _trigLeakCheckFinished.CLK = this.IsLeakCheck;
             if (_trigLeakCheckFinished.Q)
                 Application.Current.Dispatcher.Invoke(new Action(() =>

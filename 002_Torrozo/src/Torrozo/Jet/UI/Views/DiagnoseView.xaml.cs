@@ -17,10 +17,10 @@ namespace Torrozo.Jet.UI.Views
         {
             InitializeComponent();
             DataContext = new DiagnoseViewModel();
-            IsVisibleChanged += LeakCheckView_IsVisibleChanged;
+            IsVisibleChanged += DiagnoseView_IsVisibleChanged;
         }
 
-        private void LeakCheckView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void DiagnoseView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             (this.DataContext as TimerViewModelBase).EnableTimer(this.IsVisible);
             if (this.IsVisible)

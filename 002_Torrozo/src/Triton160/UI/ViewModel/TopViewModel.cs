@@ -249,7 +249,7 @@ namespace Triton160.UI.ViewModel
         public TopViewModel() : base("TopViewModel")
         {
             SwitchOffBuzzerCommand = new DelegateCommand<object>(OnSwitchOffBuzzer);
-            SwitchLanguageCommand = new DelegateCommand<object>(OnSwitchOffLanguage);
+            SwitchLanguageCommand = new DelegateCommand<object>(OnSwitchLanguage);
             SoftwareVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             InvokePropertyChanged("SoftwareVersion");
         }
@@ -272,7 +272,7 @@ namespace Triton160.UI.ViewModel
             );
         }
 
-        private void OnSwitchOffLanguage(object param)
+        private void OnSwitchLanguage(object param)
         {
             var value = param.ToString().ToLower() == "en" ? 1 : 2;
             Singleton<Triton160UiSystem>.Instance.WCF.Invoker.DoOperation(

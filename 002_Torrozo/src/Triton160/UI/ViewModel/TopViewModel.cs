@@ -127,11 +127,11 @@ namespace Triton160.UI.ViewModel
         {
             get
             {
-                var t = Singleton<SystemConfigManager>.Instance.GetTopviewLogoFile();
-                if (string.IsNullOrEmpty(t))
-                    t = "LogoEmpty.png";
+                var logoFile = Singleton<SystemConfigManager>.Instance.GetTopviewLogoFile();
+                if (string.IsNullOrEmpty(logoFile))
+                    logoFile = "LogoEmpty.png";
 
-                return "/Core;component/Resources/Main/" + t;
+                return "/Core;component/Resources/Main/" + logoFile;
             }
         }
 
@@ -285,10 +285,10 @@ namespace Triton160.UI.ViewModel
         {
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                var newCulture = (int)Singleton<Triton160UiSystem>.Instance.WCF.Query.GetConfig("System_Language");
-                if (newCulture != _language)
+                var newLanguage = (int)Singleton<Triton160UiSystem>.Instance.WCF.Query.GetConfig("System_Language");
+                if (newLanguage != _language)
                 {
-                    _language = newCulture;
+                    _language = newLanguage;
                     Singleton<Triton160UiSystem>.Instance.SetCulture(_language == 2 ? "zh-CN" : "en-US");
                 }
                 _simulatorMode = (bool)Singleton<Triton160UiSystem>.Instance.WCF.Query.GetConfig("System_IsSimulatorMode");

@@ -141,7 +141,7 @@ namespace Triton160.UI.ViewModel
             StopGasFlowCommand = new DelegateCommand<object>(param => DoOperation(TritonOperation.StopGasFlow), canOperate);
             RfPowerCommand = new DelegateCommand<object>(DoRfPower, canOperate);
             AbortRecipeCommand = new DelegateCommand<object>(AbortRecipe, canOperate);
-            SkipStepCommand = new DelegateCommand<object>(SkipRecipe, canOperate);
+            SkipStepCommand = new DelegateCommand<object>(SkipStep, canOperate);
             TurnValveCommand = new DelegateCommand<object>(TurnValve, canOperate);
 
             // The view checks typed power against Rf.ScalePower before the first poll.
@@ -255,7 +255,7 @@ namespace Triton160.UI.ViewModel
                 DoOperation(TritonOperation.RecipeAbort);
         }
 
-        private void SkipRecipe(object param)
+        private void SkipStep(object param)
         {
             if (Confirm(Resources.OverviewViewModel_SkipRecipe_SkipToNextStep))
                 DoOperation(TritonOperation.SkipStep);

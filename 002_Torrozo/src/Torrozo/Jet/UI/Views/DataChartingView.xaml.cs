@@ -18,10 +18,10 @@ namespace Torrozo.Jet.UI.Views
             Torrozo.Core.Util.Singleton<Torrozo.Triton160.UI.Triton160UiSystem>.Instance.CultureChanged += CultureChanged;
         }
 
-        private void CultureChanged(string s)
+        private void CultureChanged(string culture)
         {
-            _culture = s;
-            MainView.UpdateCultureResource(s);
+            _culture = culture;
+            MainView.UpdateCultureResource(culture);
         }
     }
 

@@ -29,7 +29,7 @@ namespace Torrozo.Smart.UI.Converters
             try
             {
                 var br = (SolidColorBrush)value;
-                return (Color)ColorConverter.ConvertFromString(br.ToString());
+                return ColorConverter.ConvertFromString(br.ToString());
             }
             catch (Exception ex)
             {

@@ -127,11 +127,11 @@ namespace Triton160.UI.ViewModel
         {
             get
             {
-                var t = Singleton<SystemConfigManager>.Instance.GetTopviewLogoFile();
-                if (string.IsNullOrEmpty(t))
-                    t = "LogoEmpty.png";
+                var logoFile = Singleton<SystemConfigManager>.Instance.GetTopviewLogoFile();
+                if (string.IsNullOrEmpty(logoFile))
+                    logoFile = "LogoEmpty.png";
 
-                return "/Core;component/Resources/Main/" + t;
+                return "/Core;component/Resources/Main/" + logoFile;
             }
         }
 
@@ -249,7 +249,7 @@ namespace Triton160.UI.ViewModel
         public TopViewModel() : base("TopViewModel")
         {
             SwitchOffBuzzerCommand = new DelegateCommand<object>(OnSwitchOffBuzzer);
-            SwitchLanguageCommand = new DelegateCommand<object>(OnSwitchOffLanguage);
+            SwitchLanguageCommand = new DelegateCommand<object>(OnSwitchLanguage);
             SoftwareVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             InvokePropertyChanged("SoftwareVersion");
         }
@@ -272,7 +272,7 @@ namespace Triton160.UI.ViewModel
             );
         }
 
-        private void OnSwitchOffLanguage(object param)
+        private void OnSwitchLanguage(object param)
         {
             var value = param.ToString().ToLower() == "en" ? 1 : 2;
             Singleton<Triton160UiSystem>.Instance.WCF.Invoker.DoOperation(
@@ -285,10 +285,10 @@ namespace Triton160.UI.ViewModel
         {
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                var newCulture = (int)Singleton<Triton160UiSystem>.Instance.WCF.Query.GetConfig("System_Language");
-                if (newCulture != _language)
+                var newLanguage = (int)Singleton<Triton160UiSystem>.Instance.WCF.Query.GetConfig("System_Language");
+                if (newLanguage != _language)
                 {
-                    _language = newCulture;
+                    _language = newLanguage;
                     Singleton<Triton160UiSystem>.Instance.SetCulture(_language == 2 ? "zh-CN" : "en-US");
                 }
                 _simulatorMode = (bool)Singleton<Triton160UiSystem>.Instance.WCF.Query.GetConfig("System_IsSimulatorMode");

@@ -130,8 +130,7 @@ namespace Torrozo.RT
                     para = para.Remove(para.Length - 2, 2);
                 para += ")";
             }
-            // ReSet is not logged here, presumably so clearing alarms does not add an operation
-            // message.
+            // ReSet is not logged here, so clearing alarms does not add an operation message.
             if (cmd != TritonOperation.ReSet.ToString())
                 EV.PostMessage(ModuleName.Triton160.ToString(), EventEnum.DefaultOP,
                     string.Format(Resources.RTEntity_Invoke_Operation01, cmd, para));

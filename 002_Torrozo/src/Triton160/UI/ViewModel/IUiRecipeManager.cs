@@ -10,7 +10,7 @@ using System.Collections.Generic;
 namespace Triton160.UI.ViewModel
 {
     /// <summary>
-    /// It has no access modifier, so it is internal to its assembly.
+    /// The recipe and folder operations that the recipe editor calls.
     /// </summary>
     interface IUiRecipeManager
     {

@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Triton160.Tests
 {
+    [Collection("IO")]
     public class RtCentersTests
     {
         [Fact]

@@ -303,15 +303,15 @@ namespace Torrozo.Jet.RT.Simulator
         {
             // The C1 match setpoint doubles as a fault trigger: 51 raises pump overload and 59
             // raises the nitrogen and water alarms.
-            int flag = (int)_bufferLocal.GetAO("AO_match_C1_position_setpoint");
+            int faultCode = (int)_bufferLocal.GetAO("AO_match_C1_position_setpoint");
 
-            if (flag == 51)
+            if (faultCode == 51)
             {
                 // These alarms are only ever set here, so once raised they stay latched until
                 // changed from outside.
                 _bufferLocal.SetDI("DI_Lever1_pump_overload", (byte)1); // overload
             }
-            if (flag == 59)
+            if (faultCode == 59)
             {
                 _bufferLocal.SetDI("DI_Pump_N2_pressure_alam", (byte)1);
                 _bufferLocal.SetDI("DI_Pump_water_flow_alam", (byte)1);

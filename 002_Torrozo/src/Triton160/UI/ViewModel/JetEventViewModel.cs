@@ -44,9 +44,9 @@ namespace Triton160.UI.ViewModel
         }
 
         /// <summary>
-        /// Reads the events of the chosen days through the query service. The
-        /// list is replaced only when the answer differs in count or newest event, so the grid
-        /// keeps its selection between ticks; no answer keeps the list.
+        /// Reads the events of the chosen days through the query service. The list is replaced
+        /// only when the answer differs in count or newest event, so the grid keeps its selection
+        /// between ticks; no answer keeps the list.
         /// </summary>
         public void UpdateEvents()
         {

@@ -77,8 +77,7 @@ namespace Torrozo.Triton160.RT.Routine.PM
 
 		/// <summary>
 		/// Closes the chamber pumping valve (a missing one counts as closed) after the base abort;
-		/// a failure to close is reported
-		/// and returns FAIL.
+		/// a failure to close is reported and returns FAIL.
 		/// </summary>
 		public Result Abort()
 		{
